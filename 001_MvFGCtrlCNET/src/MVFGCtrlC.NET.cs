@@ -650,9 +650,7 @@ namespace MvFGCtrlC.NET
 
                     if (cMultiBuffer == null)
                     {
-                        // This code has no high bit, unlike the other status codes here, but it is
-                        // still non-zero, so it triggers the requeue below.
-                        n32Ret = 0x01900014;
+                        n32Ret = unchecked((Int32)0x80190014);
                         break;
                     }
                 }
