@@ -110,8 +110,8 @@ namespace MvCameraAcqTool
 
         #region CogToolEditControlBaseV2 members
         /// <summary>
-        /// These indexes must follow the item order added in the constructor: 0 is Grey8, 1 is
-        /// PlanarRGB8, 2 is Any. Any other format leaves the current selection unchanged.
+        /// These indexes must follow the item order added in the constructor: 0 is Grey, 1 is
+        /// PlanarRGB8, 2 is Unknown. Any other format leaves the current selection unchanged.
         /// </summary>
         private void UpdateOutputFormatFromSubject()
         {
@@ -120,10 +120,10 @@ namespace MvCameraAcqTool
                 case CogImagePixelFormatConstants.PlanarRGB8:
                     comboBoxOutputFormat.SelectedIndex = 1;
                     break;
-                case CogImagePixelFormatConstants.Grey8:
+                case CogImagePixelFormatConstants.Grey:
                     comboBoxOutputFormat.SelectedIndex = 0;
                     break;
-                case CogImagePixelFormatConstants.Any:
+                case CogImagePixelFormatConstants.Unknown:
                     comboBoxOutputFormat.SelectedIndex = 2;
                     break;
             }
@@ -957,7 +957,7 @@ namespace MvCameraAcqTool
             if (Subject == null) return;
             if (comboBoxOutputFormat.Text.Contains("CogImage8Grey"))
             {
-                Subject.OutputPixelFormat = CogImagePixelFormatConstants.Grey8;
+                Subject.OutputPixelFormat = CogImagePixelFormatConstants.Grey;
             }
             else if (comboBoxOutputFormat.Text.Contains("CogImage24PlanarColor"))
             {
@@ -965,7 +965,7 @@ namespace MvCameraAcqTool
             }
             else if (comboBoxOutputFormat.Text.Contains("Automatic"))
             {
-                Subject.OutputPixelFormat = CogImagePixelFormatConstants.Any;
+                Subject.OutputPixelFormat = CogImagePixelFormatConstants.Unknown;
             }
             else
             {
