@@ -91,21 +91,19 @@ namespace Cognex.VisionPro
             width = bitmap.Width;
             height = bitmap.Height;
             bgr = new byte[width * height * 3];
-            // The pixels are read from a copy that owns its memory: under Mono, LockBits straight
-            // on a bitmap over the caller's memory (as the tool builds it) crashed libgdiplus now
-            // and then while the garbage collector was busy.
-            using (var own = new Bitmap(bitmap))
+            // libgdiplus keeps a 24-bit bitmap over the caller's memory as 4 bytes a pixel over the
+            // caller's rows: locked as 32-bit, each row starts with the caller's Width * 3 bytes.
+            // Only the pixels that cover those bytes are locked: Width of them would read past the
+            // caller's buffer on the last row.
+            BitmapData data = bitmap.LockBits(new Rectangle(0, 0, (width * 3 + 3) / 4, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            try
             {
-                BitmapData data = own.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
-                try
-                {
-                    for (int y = 0; y < height; y++)
-                        Marshal.Copy(data.Scan0 + y * data.Stride, bgr, y * width * 3, width * 3);
-                }
-                finally
-                {
-                    own.UnlockBits(data);
-                }
+                for (int y = 0; y < height; y++)
+                    Marshal.Copy(data.Scan0 + y * data.Stride, bgr, y * width * 3, width * 3);
+            }
+            finally
+            {
+                bitmap.UnlockBits(data);
             }
         }
 

@@ -4,8 +4,10 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 
 namespace Cognex.VisionPro
 {
@@ -225,7 +227,8 @@ namespace Cognex.VisionPro.Implementation
 
         /// <summary>
         /// The host copies a tool through its copy constructor, then runs its deserialization
-        /// constructor on the copy with the fields saved from this tool.
+        /// constructor on the copy with the fields saved from this tool. The saved values go
+        /// through a serialization round trip first, so the copy gets values of its own.
         /// </summary>
         object ICloneable.Clone()
         {
@@ -233,8 +236,20 @@ namespace Cognex.VisionPro.Implementation
             var info = new SerializationInfo(GetType(), new FormatterConverter());
             var context = new StreamingContext(StreamingContextStates.Clone);
             GetObjectData(info, context);
+            var entries = new List<SerializationEntry>();
+            foreach (SerializationEntry entry in info) entries.Add(entry);
+            var formatter = new BinaryFormatter(null, context);
+            object[] values;
+            using (var stream = new MemoryStream())
+            {
+                formatter.Serialize(stream, entries.ConvertAll(e => e.Value).ToArray());
+                stream.Position = 0;
+                values = (object[])formatter.Deserialize(stream);
+            }
+            var own = new SerializationInfo(GetType(), new FormatterConverter());
+            for (int i = 0; i < entries.Count; i++) own.AddValue(entries[i].Name, values[i], entries[i].ObjectType);
             GetType().GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
-                new[] { typeof(SerializationInfo), typeof(StreamingContext) }, null)?.Invoke(copy, new object[] { info, context });
+                new[] { typeof(SerializationInfo), typeof(StreamingContext) }, null)?.Invoke(copy, new object[] { own, context });
             return copy;
         }
 

@@ -52,7 +52,9 @@ namespace Cognex.VisionPro
     /// with the run's result, a settings tab for the derived editor and a display of the last run
     /// record. The subject's Changed, Running and Ran events may come from any thread: they are
     /// handled at once on the UI thread and posted to it (BeginInvoke) from any other thread, so
-    /// the raising thread never waits for the UI.
+    /// the raising thread never waits for the UI. Events from another thread are merged (flags OR'd,
+    /// the last in-use state and run kept) and handled once per turn of the message loop, so they
+    /// cannot pile up in front of input and paint.
     /// </summary>
     public class CogToolEditControlBaseV2 : UserControl, ISupportInitialize
     {
@@ -72,6 +74,13 @@ namespace Cognex.VisionPro
         private readonly Thread uiThread = Thread.CurrentThread;
         private CogToolBase subject;
         private bool subjectInUse;
+        private readonly object pendingLock = new object();
+        private bool posted;
+        private object pendingSender;
+        private long? pendingFlags;
+        private bool? pendingInUse;
+        private CogRunStatus pendingStatus;
+        private readonly System.Windows.Forms.Timer pacer = new System.Windows.Forms.Timer { Interval = 1 };
 
         /// <param name="floatingDisplay">Ignored: this stand-in has no floating display.</param>
         public CogToolEditControlBaseV2(bool floatingDisplay)
@@ -134,6 +143,7 @@ namespace Cognex.VisionPro
             Controls.Add(tbrButtons);
             Controls.Add(sbrStatus);
             ShowSubjectState();
+            pacer.Tick += (s, e) => DeliverPending();
         }
 
         void ISupportInitialize.BeginInit() { }
@@ -220,23 +230,26 @@ namespace Cognex.VisionPro
 
         private void Subject_Changed(object sender, CogChangedEventArgs e)
         {
-            OnUiThread(() => { if (ReferenceEquals(sender, subject)) SubjectValuesChanged(sender, e); });
+            OnUiThread(sender, e.StateFlags, null, null);
         }
 
         private void Subject_Running(object sender, EventArgs e)
         {
-            OnUiThread(() => { if (ReferenceEquals(sender, subject)) SetInUse(true); });
+            OnUiThread(sender, null, true, null);
         }
 
         private void Subject_Ran(object sender, EventArgs e)
         {
-            CogRunStatus status = ((CogToolBase)sender).RunStatus;
-            OnUiThread(() =>
-            {
-                if (!ReferenceEquals(sender, subject)) return;
-                ShowRunStatus(status);
-                SetInUse(false);
-            });
+            OnUiThread(sender, null, false, ((CogToolBase)sender).RunStatus);
+        }
+
+        /// <summary>Handles a subject's event, or the events merged since the last delivery.</summary>
+        private void Deliver(object sender, long? flags, bool? inUse, CogRunStatus status)
+        {
+            if (IsDisposed || !ReferenceEquals(sender, subject)) return;
+            if (flags.HasValue) SubjectValuesChanged(sender, new CogChangedEventArgs(flags.Value));
+            if (status != null) ShowRunStatus(status);
+            if (inUse.HasValue) SetInUse(inUse.Value);
         }
 
         private void SetInUse(bool inUse)
@@ -246,25 +259,61 @@ namespace Cognex.VisionPro
             SubjectInUseChanged();
         }
 
-        /// <summary>Runs the action now on the UI thread; from another thread posts it without
-        /// waiting. Before the control has a window nothing can be posted, and the action is
+        /// <summary>Handles an event now on the UI thread. From another thread merges it into the
+        /// pending ones and, unless they are being delivered already, posts their delivery without
+        /// waiting. Before the control has a window nothing can be posted, and the event is
         /// dropped.</summary>
-        private void OnUiThread(Action action)
+        private void OnUiThread(object sender, long? flags, bool? inUse, CogRunStatus status)
         {
             if (Thread.CurrentThread == uiThread)
             {
-                if (!IsDisposed) action();
+                Deliver(sender, flags, inUse, status);
                 return;
             }
             if (!IsHandleCreated || IsDisposed) return;
+            lock (pendingLock)
+            {
+                if (!ReferenceEquals(sender, pendingSender))
+                {
+                    pendingSender = sender;
+                    pendingFlags = null; pendingInUse = null; pendingStatus = null;
+                }
+                if (flags.HasValue) pendingFlags = (pendingFlags ?? 0) | flags.Value;
+                if (inUse.HasValue) pendingInUse = inUse;
+                if (status != null) pendingStatus = status;
+                if (posted) return;
+                posted = true;
+            }
             try
             {
-                BeginInvoke((MethodInvoker)delegate { if (!IsDisposed) action(); });
+                BeginInvoke((MethodInvoker)delegate { pacer.Start(); DeliverPending(); });
             }
             catch (InvalidOperationException)
             {
                 // The window went away between the check and the post.
+                lock (pendingLock) posted = false;
             }
+        }
+
+        /// <summary>Delivers the events merged since the last delivery. Then the pacer timer, which
+        /// the message loop fires only when no message waits, delivers the next ones, so input and
+        /// paint get their turn in between; with none merged it stops, and the next event posts
+        /// again.</summary>
+        private void DeliverPending()
+        {
+            object s; long? f; bool? u; CogRunStatus r;
+            lock (pendingLock)
+            {
+                s = pendingSender; f = pendingFlags; u = pendingInUse; r = pendingStatus;
+                if (s == null)
+                {
+                    pacer.Stop();
+                    posted = false;
+                    return;
+                }
+                pendingSender = null; pendingFlags = null; pendingInUse = null; pendingStatus = null;
+            }
+            Deliver(s, f, u, r);
         }
 
         private void ShowSubjectState()
@@ -289,6 +338,7 @@ namespace Cognex.VisionPro
             {
                 Unhook();
                 subject = null;
+                pacer.Dispose();
                 mToolTips.Dispose();
                 imlButtons.Dispose();
                 mCogRecordsDisplay.Image?.Dispose();

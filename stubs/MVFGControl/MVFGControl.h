@@ -57,6 +57,11 @@
 #define PIX_BAYERBG8   0x0108000Bu
 #define PIX_RGB8       0x02180014u
 #define PIX_BGR8       0x02180015u
+/* The stand-in's own HB type: the decoded type with its top bit set. An HB frame is a 16-byte
+ * header of uint32 magic "HBS1", width, height and decoded pixel type, then the pixels. */
+#define PIX_HB_FLAG    0x80000000u
+#define HB_MAGIC       0x31534248u
+#define HB_HEADER      16u
 
 typedef struct {
     uint32_t nTLayerType;

@@ -1,7 +1,7 @@
 /* Stand-in for the frame-grabber SDK's native image functions (part of libMVFGControl.so).
  * Saving, converting and decoding do real work through libjpeg, libpng and libtiff;
  * display and drawing check their arguments and draw nothing (no renderer here);
- * HB decoding rejects every input (no HB source exists here). */
+ * HB decoding unpacks the stand-in's HB container (MVFGControl.h). */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -391,14 +391,24 @@ int MV_FG_ConvertPixelType(void *hPort, MV_FG_CONVERT_PIXEL_INFO *p)
     return MV_FG_SUCCESS;
 }
 
-/* No HB-compressed source exists here, so no input is HB data */
+/* Unpacks the HB container of MVFGControl.h; writes nWidth, nHeight, enDstPixelType and nDstBufLen */
 int MV_FG_HB_Decode(void *hPort, MV_FG_HB_DECODE_PARAM *p)
 {
+    uint32_t hd[4], need;
     if (!fg_is_open_port(hPort)) return MV_FG_ERR_INVALID_HANDLE;
     if (!p) return MV_FG_ERR_INVALID_PARAMETER;
     if (!p->pSrcBuf || !p->nSrcLen) return MV_FG_ERR_IMG_DATA_NULL;
     p->nDstBufLen = 0;
-    return MV_FG_ERR_IMG_FORMAT;
+    if (p->nSrcLen < HB_HEADER) return MV_FG_ERR_IMG_FORMAT;
+    memcpy(hd, p->pSrcBuf, sizeof hd);
+    need = image_size(hd[1], hd[2], hd[3]);
+    if (hd[0] != HB_MAGIC || !need || p->nSrcLen - HB_HEADER < need) return MV_FG_ERR_IMG_FORMAT;
+    p->nWidth = hd[1]; p->nHeight = hd[2]; p->enDstPixelType = hd[3];
+    if (p->nDstBufSize < need) { p->nDstBufLen = need; return MV_FG_ERR_BUFFER_TOO_SMALL; }
+    if (!p->pDstBuf) return MV_FG_ERR_INVALID_PARAMETER;
+    memcpy(p->pDstBuf, p->pSrcBuf + HB_HEADER, need);
+    p->nDstBufLen = need;
+    return MV_FG_SUCCESS;
 }
 
 /* Line y of the input goes to image y % n, n being the mode's value (2 to 8) */

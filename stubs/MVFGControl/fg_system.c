@@ -2,7 +2,9 @@
  * cards, cameras, streams, buffers and callbacks. A simulated machine, not a driver.
  *
  * The machine: two capture cards with cameras of their own.
- *   card "CXP0" (CoaXPress): "CXP0-CAM0" Mono8 64x48, "CXP0-CAM1" BayerRG8 64x48
+ *   card "CXP0" (CoaXPress): "CXP0-CAM0" Mono8 64x48, "CXP0-CAM1" BayerRG8 64x48,
+ *     "CXP0-CAM2" Mono8 64x48 sent HB-compressed (pixel type PIX_HB_FLAG | Mono8, container in
+ *     MVFGControl.h; MV_FG_HB_Decode unpacks it)
  *   card "CL0" (Camera Link): "CL0-CAM0" BayerGB8 32x24
  * Each camera has one stream. While acquiring, a thread of the stand-in makes a frame every
  * 5 ms; pixel (x, y) of frame n is (x + 2y + 3n) & 0xFF, frame IDs count from 0 at start.
@@ -76,17 +78,18 @@ typedef struct {
     port_cbs pc;
 } card_t;
 
-static cam_t g_cams[3] = {
+static cam_t g_cams[4] = {
     { "Mono", "SimCam-M64", "SIMCAM0001", "CXP0-CAM0", 64, 48, PIX_MONO8, 0 },
     { "Color", "SimCam-C64", "SIMCAM0002", "CXP0-CAM1", 64, 48, PIX_BAYERRG8, 0 },
+    { "Packed", "SimCam-H64", "SIMCAM0004", "CXP0-CAM2", 64, 48, PIX_HB_FLAG | PIX_MONO8, 0 },
     { "Line", "SimCam-C32", "SIMCAM0003", "CL0-CAM0", 32, 24, PIX_BAYERGB8, 1 },
 };
 static card_t g_cards[2] = {
-    { MV_FG_CXP_INTERFACE, MV_FG_CXP_DEVICE, "CXP0", "Simulated CoaXPress card", "SIMFG0001", 0, 2 },
-    { MV_FG_CAMERALINK_INTERFACE, MV_FG_CAMERALINK_DEVICE, "CL0", "Simulated Camera Link card", "SIMFG0002", 2, 1 },
+    { MV_FG_CXP_INTERFACE, MV_FG_CXP_DEVICE, "CXP0", "Simulated CoaXPress card", "SIMFG0001", 0, 3 },
+    { MV_FG_CAMERALINK_INTERFACE, MV_FG_CAMERALINK_DEVICE, "CL0", "Simulated Camera Link card", "SIMFG0002", 3, 1 },
 };
 #define NCARDS 2
-#define NCAMS 3
+#define NCAMS 4
 
 static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
 static pthread_cond_t g_cond = PTHREAD_COND_INITIALIZER;
@@ -145,6 +148,9 @@ static void move_all(stream_t *s, int from, int to)
     while ((b = oldest(s, from)) != NULL) set_state(b, to);
 }
 static void copy_str(char *dst, const char *src) { snprintf(dst, 64, "%s", src); }
+/* Every simulated format is 1 byte a pixel; an HB frame has the container's header before */
+static uint32_t hb_header(cam_t *c) { return c->pix & PIX_HB_FLAG ? HB_HEADER : 0; }
+static uint32_t payload_of(cam_t *c) { return hb_header(c) + c->w * c->h; }
 
 static void make_info(stream_t *s, buf_t *b, MV_FG_BUFFER_INFO *info)
 {
@@ -210,9 +216,13 @@ static void *grab_main(void *a)
         clock_gettime(CLOCK_MONOTONIC, &now);
         ts = (uint64_t)now.tv_sec * 1000000000u + (uint64_t)now.tv_nsec;
         if (!(b = pick_buffer(s))) continue;
+        if (hb_header(c)) {
+            uint32_t hd[4] = { HB_MAGIC, c->w, c->h, c->pix & ~PIX_HB_FLAG };
+            memcpy(b->data, hd, sizeof hd);
+        }
         for (uint32_t y = 0; y < c->h; y++)
-            for (uint32_t x = 0; x < c->w; x++) b->data[y * c->w + x] = (unsigned char)(x + 2 * y + 3 * n);
-        b->filled = c->w * c->h; b->frame_id = n; b->ts = ts;
+            for (uint32_t x = 0; x < c->w; x++) b->data[hb_header(c) + y * c->w + x] = (unsigned char)(x + 2 * y + 3 * n);
+        b->filled = payload_of(c); b->frame_id = n; b->ts = ts;
         for (int i = 0; i < 8; i++) {
             b->chunk[0][i] = (unsigned char)(n >> (8 * i));
             b->chunk[1][i] = (unsigned char)(ts >> (8 * i));
@@ -539,7 +549,7 @@ int MV_FG_GetPayloadSize(void *hStream, uint32_t *pnSize)
     if (!pnSize) return MV_FG_ERR_INVALID_PARAMETER;
     LOCK();
     if (!(s = find_stream(hStream))) RET(MV_FG_ERR_INVALID_HANDLE);
-    *pnSize = g_cams[s->cam].w * g_cams[s->cam].h;    /* every simulated format is 1 byte a pixel */
+    *pnSize = payload_of(&g_cams[s->cam]);
     RET(MV_FG_SUCCESS);
 }
 
@@ -560,7 +570,7 @@ int MV_FG_AnnounceBuffer(void *hStream, void *pBuffer, uint32_t nSize, void *pPr
     if (!pBuffer || !phBuffer) return MV_FG_ERR_INVALID_PARAMETER;
     LOCK();
     if (!(s = find_stream(hStream))) RET(MV_FG_ERR_INVALID_HANDLE);
-    payload = g_cams[s->cam].w * g_cams[s->cam].h;
+    payload = payload_of(&g_cams[s->cam]);
     if (nSize < payload) RET(MV_FG_ERR_BUFFER_TOO_SMALL);
     if (find_buf_addr(s, pBuffer)) RET(MV_FG_ERR_INVALID_BUFFER);  /* announced already */
     if (!(b = add_buf(s, pBuffer, nSize, pPrivate, 0))) RET(MV_FG_ERR_OUT_OF_MEMORY);
@@ -619,7 +629,7 @@ int MV_FG_StartAcquisition(void *hStream)
         if (b->driver) { *pp = b->next; free(b->data); free(b); }
         else { user = 1; pp = &b->next; }
     }
-    payload = g_cams[s->cam].w * g_cams[s->cam].h;
+    payload = payload_of(&g_cams[s->cam]);
     for (uint32_t i = 0; !user && i < s->bufnum; i++) {
         unsigned char *d = calloc(1, payload);
         buf_t *b = d ? add_buf(s, d, payload, NULL, 1) : NULL;

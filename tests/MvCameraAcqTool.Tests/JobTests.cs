@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -218,19 +219,34 @@ namespace MvCameraAcqTool.Tests
                 Assert.True(h.Tool.IsGrabbing);
                 Assert.Equal(1, Int(p, "TLParamsLocked").nCurValue);
 
-                int runs = 0;
-                h.Tool.Ran += (s, e) => Interlocked.Increment(ref runs);
+                // Runs after the untick is queued; posted work piling up in front of it passes this by far.
+                const int Bound = 50;
+                int runs = 0, queuedAt = -1, frames = 0, lastShown = -1;
                 var live = h.F<CheckBox>("checkBoxLivePreview");
-                Assert.True(live.Enabled);
-                // The preview floods the UI thread with posted updates (its timers starve), so the
-                // box is unticked by a message queued behind them, as a user's click would be.
-                Task.Run(() =>
+                var display = h.F<PictureBox>("mCogRecordsDisplay");
+                display.Paint += (s, e) =>
                 {
-                    SpinWait.SpinUntil(() => runs >= 3, 10000);
-                    live.BeginInvoke((MethodInvoker)(() => live.Checked = false));
-                });
+                    int v = display.Image == null ? -1 : ((System.Drawing.Bitmap)display.Image).GetPixel(0, 0).R;
+                    if (v >= 0 && v != lastShown) { lastShown = v; Interlocked.Increment(ref frames); }
+                };
+                h.Tool.Ran += (s, e) =>
+                {
+                    int n = Interlocked.Increment(ref runs);
+                    if (queuedAt < 0 && (Volatile.Read(ref frames) > 1 || n == Bound))
+                    {
+                        queuedAt = n;
+                        live.BeginInvoke((MethodInvoker)(() => live.Checked = false));
+                    }
+                    else if (queuedAt >= 0 && n == queuedAt + Bound) // past the bound: end the preview so that the test can fail
+                    {
+                        typeof(MvVPCameraToolEditV2).GetField("bIsContinue", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(h.Editor, false);
+                    }
+                };
+                Assert.True(live.Enabled);
                 live.Checked = true;
                 WaitFor(() => !live.Checked && h.F<Task>("task") == null, 10000);
+                Assert.True(frames > 1, "the display showed " + frames + " frame(s)");
+                Assert.True(runs - queuedAt < Bound, "the untick took " + (runs - queuedAt) + " runs");
                 int after = runs;
                 Pump(200);
                 Assert.Equal(after, runs);
@@ -355,6 +371,7 @@ namespace MvCameraAcqTool.Tests
             {
                 h.Open(GigE);
                 h.Tool.Timeout = 700;
+                h.Tool.CameraCustomProperties.Add(new NodeInfo { NodeName = "DeviceUserID", NodeType = MyCamera.MV_XML_InterfaceType.IFT_IString, NodeValue = "Line9" });
                 h.RunButton();
                 var copy = h.Extra((Tool)((ICloneable)h.Tool).Clone());
                 Assert.Equal(((CogImage8Grey)h.Tool.OutputImage).GetPixels(), ((CogImage8Grey)copy.OutputImage).GetPixels());
@@ -363,6 +380,16 @@ namespace MvCameraAcqTool.Tests
                 Assert.True(copy.bIsOpened);
                 Assert.Equal(2, Sharers(GigE));
                 Run(copy, CogToolResultConstants.Accept);
+
+                // The copy's settings are its own: disposing it leaves the original's.
+                copy.Dispose();
+                Assert.Equal("Line9", h.Tool.CameraCustomProperties.Single().NodeValue);
+                IParameters p = h.Tool.Parameters;
+                Ok(p.SetStringValue("DeviceUserID", ""));
+                h.RunButton();
+                Assert.Equal("Accept: ", h.Status);
+                Assert.Equal("Line9", Str(p, "DeviceUserID"));
+                Ok(p.SetStringValue("DeviceUserID", ""));
             });
         }
 
@@ -382,6 +409,20 @@ namespace MvCameraAcqTool.Tests
                 Assert.IsType<CogImage24PlanarColor>(h.Tool.OutputImage);
                 h.Choose("comboBoxOutputFormat", "Automatic");
                 Assert.Equal(CogImagePixelFormatConstants.Unknown, h.Tool.OutputPixelFormat);
+
+                // An RGB8 frame comes out as the camera sent it: R = x + n, G = y + n, B = x + y + n.
+                IParameters p = h.Tool.Parameters;
+                Ok(h.Tool.StopGrabbing() | p.SetEnumValueByString("PixelFormat", "RGB8Packed") | h.Tool.StartGrabbing());
+                h.RunButton();
+                var colour = Assert.IsType<CogImage24PlanarColor>(h.Tool.OutputImage);
+                byte[] bgr = colour.GetPixels(), expected = new byte[bgr.Length];
+                for (int y = 0, i = 0, n = bgr[2]; y < colour.Height; y++)
+                    for (int x = 0; x < colour.Width; x++, i += 3)
+                    {
+                        expected[i] = (byte)(x + y + n); expected[i + 1] = (byte)(y + n); expected[i + 2] = (byte)(x + n);
+                    }
+                Assert.Equal(expected, bgr);
+                Ok(h.Tool.StopGrabbing() | p.SetEnumValueByString("PixelFormat", "BayerBG8") | h.Tool.StartGrabbing());
                 Assert.Empty(h.Boxes);
             });
         }

@@ -14,7 +14,8 @@ using Q = MvFGCtrlC.NET.MV_FG_BUFFER_QUEUE_TYPE;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // F1-F9 and F13 on the stand-in (stubs/MVFGControl): cards CXP0 (CXP0-CAM0 Mono8 64x48,
-// CXP0-CAM1 BayerRG8 64x48) and CL0 (CL0-CAM0 BayerGB8 32x24); pixel (x, y) of frame n is x + 2y + 3n.
+// CXP0-CAM1 BayerRG8 64x48, CXP0-CAM2 HB Mono8 64x48) and CL0 (CL0-CAM0 BayerGB8 32x24); pixel (x, y)
+// of frame n is x + 2y + 3n.
 public class AcquisitionTests
 {
     const uint AllCards = CParamDefine.MV_FG_CXP_INTERFACE | CParamDefine.MV_FG_CAMERALINK_INTERFACE;
@@ -63,7 +64,7 @@ public class AcquisitionTests
             Assert.Equal(MV_FG_ERR_INVALID_INDEX, card.GetDeviceInfo(m, ref dev));
             Ok(card.CloseInterface());
         }
-        Assert.Equal(new[] { "8:CXP0", "4:CXP0-CAM0", "4:CXP0-CAM1", "4:CL0", "3:CL0-CAM0" }, found);
+        Assert.Equal(new[] { "8:CXP0", "4:CXP0-CAM0", "4:CXP0-CAM1", "4:CXP0-CAM2", "4:CL0", "3:CL0-CAM0" }, found);
 
         var cl = new MV_FG_INTERFACE_INFO();
         Ok(Sys.UpdateInterfaceList(CParamDefine.MV_FG_CAMERALINK_INTERFACE, ref changed));

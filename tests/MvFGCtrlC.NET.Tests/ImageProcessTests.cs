@@ -9,14 +9,14 @@ using static MvFGCtrlC.NET.CErrorCode;
 
 public class ImageProcessTests
 {
-    const uint Mono8 = 0x01080001, RGB8 = 0x02180014, BGR8 = 0x02180015;
+    const uint Mono8 = 0x01080001, RGB8 = 0x02180014, BGR8 = 0x02180015, HBMono8 = 0x81080001;
     static void Ok(int r) => Assert.Equal(0, r);
 
     // A frame of the first camera that fits; open until Dispose
     sealed class Frame : IDisposable
     {
         public CInterface Card; public CDevice Cam; public CStream Stream;
-        public MV_FG_INPUT_IMAGE_INFO Info; public byte[] Data; public uint W, H;
+        public MV_FG_INPUT_IMAGE_INFO Info; public byte[] Data; public uint W, H; public ulong Id;
         List<GCHandle> _pins = new List<GCHandle>();
 
         public static Frame Grab(Func<uint, bool> fits)
@@ -35,8 +35,9 @@ public class ImageProcessTests
                     Ok(card.OpenDevice(j, out CDevice cam));
                     Ok(cam.OpenStream(0, out CStream stream));
                     Ok(stream.StartAcquisition());
+                    Ok(stream.GetFrameBuffer(ref buf, 1000)); Ok(stream.ReleaseFrameBuffer(buf)); // frame 1: its pattern shows the ID
                     Ok(stream.GetFrameBuffer(ref buf, 1000));
-                    var f = new Frame { Card = card, Cam = cam, Stream = stream, W = buf.nWidth, H = buf.nHeight, Data = new byte[buf.nFilledSize] };
+                    var f = new Frame { Card = card, Cam = cam, Stream = stream, W = buf.nWidth, H = buf.nHeight, Id = buf.nFrameID, Data = new byte[buf.nFilledSize] };
                     Marshal.Copy(buf.pBuffer, f.Data, 0, f.Data.Length);
                     Ok(stream.ReleaseFrameBuffer(buf));
                     Ok(stream.StopAcquisition());
@@ -128,6 +129,17 @@ public class ImageProcessTests
             Ok(ip.ReconstructImage(ref rec));
             Assert.Equal(f.H / 2, rec.stOutputImageInfo[1].nHeight);
             Assert.Equal(f.Data.Skip((int)(3 * f.W)).Take((int)f.W), odd.Skip((int)f.W).Take((int)f.W)); // line 3
+        }
+        using (var f = Frame.Grab(t => t == HBMono8)) // CXP0-CAM2: Mono8 in the stand-in's HB container
+        {
+            var ip = new CImageProcess(f.Cam);
+            var hb = new MV_FG_HB_DECODE_PARAM { pSrcBuf = f.Info.pImageBuf, nSrcLen = f.Info.nImageBufLen };
+            Assert.Equal(MV_FG_ERR_BUFFER_TOO_SMALL, ip.HB_Decode(ref hb));
+            var px = new byte[hb.nDstBufLen];
+            hb.pDstBuf = f.Pin(px); hb.nDstBufSize = (uint)px.Length;
+            Ok(ip.HB_Decode(ref hb));
+            Assert.Equal(new[] { f.W, f.H, Mono8, f.W * f.H }, new[] { hb.nWidth, hb.nHeight, hb.enDstPixelType, hb.nDstBufLen });
+            Assert.Equal(Enumerable.Range(0, px.Length).Select(i => (byte)(i % f.W + 2 * (i / f.W) + 3 * (long)f.Id)), px);
         }
     }
 
