@@ -220,8 +220,9 @@ static void *grab_main(void *a)
             uint32_t hd[4] = { HB_MAGIC, c->w, c->h, c->pix & ~PIX_HB_FLAG };
             memcpy(b->data, hd, sizeof hd);
         }
+        unsigned char *px = b->data + hb_header(c);
         for (uint32_t y = 0; y < c->h; y++)
-            for (uint32_t x = 0; x < c->w; x++) b->data[hb_header(c) + y * c->w + x] = (unsigned char)(x + 2 * y + 3 * n);
+            for (uint32_t x = 0; x < c->w; x++) px[y * c->w + x] = (unsigned char)(x + 2 * y + 3 * n);
         b->filled = payload_of(c); b->frame_id = n; b->ts = ts;
         for (int i = 0; i < 8; i++) {
             b->chunk[0][i] = (unsigned char)(n >> (8 * i));
