@@ -56,15 +56,21 @@ static int check_input(void *h, const MV_FG_INPUT_IMAGE_INFO *in)
     return MV_FG_SUCCESS;
 }
 
+/* RGB8 and BGR8 to each other (the swap is its own inverse) or to themselves; 0 for other types */
+static int copy_rgb(const unsigned char *s, uint32_t n, uint32_t t, unsigned char *d)
+{
+    uint32_t i;
+    if (t == PIX_RGB8) { memcpy(d, s, (size_t)n * 3); return 1; }
+    if (t != PIX_BGR8) return 0;
+    for (i = 0; i < n; i++) { d[3*i] = s[3*i+2]; d[3*i+1] = s[3*i+1]; d[3*i+2] = s[3*i]; }
+    return 1;
+}
+
 /* Any supported image to RGB8; Bayer by averaging each colour over the 3x3 neighbourhood */
 static void to_rgb(const unsigned char *s, uint32_t w, uint32_t h, uint32_t t, unsigned char *d)
 {
     uint32_t x, y, n = w * h, i;
-    if (t == PIX_RGB8) { memcpy(d, s, (size_t)n * 3); return; }
-    if (t == PIX_BGR8) {
-        for (i = 0; i < n; i++) { d[3*i] = s[3*i+2]; d[3*i+1] = s[3*i+1]; d[3*i+2] = s[3*i]; }
-        return;
-    }
+    if (copy_rgb(s, n, t, d)) return;
     if (t == PIX_MONO8) {
         for (i = 0; i < n; i++) d[3*i] = d[3*i+1] = d[3*i+2] = s[i];
         return;
@@ -91,11 +97,7 @@ static void to_rgb(const unsigned char *s, uint32_t w, uint32_t h, uint32_t t, u
 static void from_rgb(const unsigned char *s, uint32_t w, uint32_t h, uint32_t t, unsigned char *d)
 {
     uint32_t x, y, n = w * h, i;
-    if (t == PIX_RGB8) { memcpy(d, s, (size_t)n * 3); return; }
-    if (t == PIX_BGR8) {
-        for (i = 0; i < n; i++) { d[3*i] = s[3*i+2]; d[3*i+1] = s[3*i+1]; d[3*i+2] = s[3*i]; }
-        return;
-    }
+    if (copy_rgb(s, n, t, d)) return;
     if (t == PIX_MONO8) {
         for (i = 0; i < n; i++) d[i] = (unsigned char)((77u * s[3*i] + 150u * s[3*i+1] + 29u * s[3*i+2]) >> 8);
         return;
