@@ -12,11 +12,16 @@ namespace MvFGCtrlC.NET
     {
         public string GetSDKVersion()
         {
-            // The returned pointer belongs to the native library. Only a copy of its bytes is read
-            // here, and the pointer is never freed.
+            // The returned pointer belongs to the native library. Only a copy of its bytes up to
+            // the terminating NUL is read here, and the pointer is never freed.
             IntPtr ptrString = CMVFGRefC.MV_FG_GetSDKVersion();
-            byte[] bString = new byte[1024];
-            Marshal.Copy(ptrString, bString, 0, 1024);
+            int nLength = 0;
+            while (0 != Marshal.ReadByte(ptrString, nLength))
+            {
+                nLength++;
+            }
+            byte[] bString = new byte[nLength];
+            Marshal.Copy(ptrString, bString, 0, nLength);
             string strVersion = Encoding.UTF8.GetString(bString);
             return strVersion;
         }

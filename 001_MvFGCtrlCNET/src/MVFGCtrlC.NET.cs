@@ -289,10 +289,14 @@ namespace MvFGCtrlC.NET
                 return unchecked((Int32)0x80190009);
             }
 
-            // One contiguous block holds BufferCount payloads back to back. The product is UInt32,
-            // so a large payload times a large count wraps in the default unchecked context and
-            // gives a smaller array than intended.
-            _byteArray = new byte[PayloadSize * BufferCount];
+            // One contiguous block holds BufferCount payloads back to back. The product is taken
+            // in 64 bits, and a block larger than one array can hold is refused.
+            UInt64 nSize = (UInt64)PayloadSize * BufferCount;
+            if (nSize > Int32.MaxValue)
+            {
+                return unchecked((Int32)0x80190020);
+            }
+            _byteArray = new byte[nSize];
 
             if (_byteArray == null)
             {
@@ -353,21 +357,30 @@ namespace MvFGCtrlC.NET
             return 0;
         }
 
+        /// <summary>
+        /// A revoked buffer leaves the group. One whose revoke failed stays, and so does the pin,
+        /// because the driver may still write to it; the last failure status is returned.
+        /// </summary>
         public Int32 Revoke()
         {
-            foreach (var cBuffer in _lBuffer)
+            Int32 n32Ret = 0;
+            foreach (var cBuffer in _lBuffer.ToArray())
             {
                 IntPtr pBuffer = IntPtr.Zero;
                 IntPtr pPrivate = IntPtr.Zero;
-                // Revoke statuses are ignored, and the pin is freed even if a revoke failed. The
-                // list is not cleared either, so a repeated Revoke revokes the same handles again.
-                _cStream.RevokeBuffer(cBuffer, ref pBuffer, ref pPrivate);
+                Int32 n32RevokeRet = _cStream.RevokeBuffer(cBuffer, ref pBuffer, ref pPrivate);
+                if (0 != n32RevokeRet)
+                {
+                    n32Ret = n32RevokeRet;
+                    continue;
+                }
+                _lBuffer.Remove(cBuffer);
             }
-            if (_gcHandle.IsAllocated)
+            if (_lBuffer.Count == 0 && _gcHandle.IsAllocated)
             {
                 _gcHandle.Free();
             }
-            return 0;
+            return n32Ret;
         }
 
         public Boolean Contains(CBuffer cBuffer)
@@ -526,14 +539,11 @@ namespace MvFGCtrlC.NET
 
         public Int32 StopAcquisition()
         {
-            // Every tracked group's buffers are revoked and unpinned before acquisition stops. The
-            // groups stay in the list, so a later stop calls Revoke on them again.
-            foreach (var cMultiBuffer in _lMultiBuffer)
-            {
-                cMultiBuffer.Revoke();
-            }
-
-            return CMVFGRefC.MV_FG_StopAcquisition(_streamHandle);
+            // Acquisition stops before every tracked group's buffers are revoked and unpinned, so
+            // the driver no longer writes to them. A group that is fully revoked leaves the list.
+            Int32 n32Ret = CMVFGRefC.MV_FG_StopAcquisition(_streamHandle);
+            _lMultiBuffer.RemoveAll(cMultiBuffer => 0 == cMultiBuffer.Revoke());
+            return n32Ret;
         }
 
         /// <summary>
@@ -598,7 +608,7 @@ namespace MvFGCtrlC.NET
 
         /// <summary>
         /// A null group returns the invalid-parameter code used by Init. Otherwise the group is
-        /// revoked but stays in the tracked list.
+        /// revoked, and leaves the tracked list once all its buffers are revoked.
         /// </summary>
         public Int32 RevokeBuffer(CMultiBuffer cMultiBuffer)
         {
@@ -607,8 +617,12 @@ namespace MvFGCtrlC.NET
                 return unchecked((Int32)0x80190009);
             }
 
-            cMultiBuffer.Revoke();
-            return 0;
+            Int32 n32Ret = cMultiBuffer.Revoke();
+            if (0 == n32Ret)
+            {
+                _lMultiBuffer.Remove(cMultiBuffer);
+            }
+            return n32Ret;
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ static class Program
     static void Run(string strFolder)
     {
         CSystem cSystem = new CSystem();
-        Console.WriteLine("SDK version: " + cSystem.GetSDKVersion().TrimEnd('\0'));
+        Console.WriteLine("SDK version: " + cSystem.GetSDKVersion());
 
         // Find the cards of every type, and the cameras on each
         bool bChanged = false;

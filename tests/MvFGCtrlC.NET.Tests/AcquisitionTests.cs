@@ -40,7 +40,7 @@ public class AcquisitionTests
     static MV_FG_BUFFER_INFO Info(CBuffer b) { var i = new MV_FG_BUFFER_INFO(); Ok(b.GetBufferInfo(ref i)); return i; }
 
     [Fact]
-    public void SdkVersionIsReadable() => Assert.Matches(@"^\d+\.\d+", Sys.GetSDKVersion().TrimEnd('\0'));
+    public void SdkVersionIsReadable() => Assert.Matches(@"^\d+\.\d+[^\0]*$", Sys.GetSDKVersion()); // no padding
 
     [Fact]
     public void FindsCardsAndCameras()
@@ -230,6 +230,15 @@ public class AcquisitionTests
             Assert.True(g1.Contains(one));
             Ok(s.StopAcquisition()); // revokes the groups
             Assert.Equal(MV_FG_ERR_INVALID_BUFFER, one.GetBufferInfo(ref i));
+            Assert.False(g1.Contains(one)); // and forgets them
+            Assert.Equal(MV_FG_ERR_CALLORDER, s.StopAcquisition());
+
+            // A group too large for one array is refused, not wrapped; a failed revoke is reported.
+            Assert.Equal(MV_FG_ERR_RESOURCE_EXHAUSTED, new CMultiBuffer { PayloadSize = 0x40000000, BufferCount = 4 }.Init());
+            Ok(s.AllocAndAnnounceBuffer(2, out g1));
+            Ok(s.CloseStream());
+            Assert.Equal(MV_FG_ERR_INVALID_HANDLE, s.RevokeBuffer(g1));
+            Ok(rig.Dev.OpenStream(0, out rig.S));
         }
     }
 
