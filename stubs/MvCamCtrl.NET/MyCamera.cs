@@ -939,7 +939,7 @@ namespace MvCamCtrl.NET
                 AddEnum(acq, "TriggerSelector", "FrameStart=0");
                 AddEnum(acq, "TriggerMode", "Off=0,On=1");
                 AddEnum(acq, "TriggerSource", "Line0=0,Line1=1,Software=7");
-                AddEnum(acq, "TriggerActivation", "RisingEdge=0,FallingEdge=1");
+                AddEnum(acq, "TriggerActivation", "RisingEdge=0,FallingEdge=1,AnyEdge=4");
                 AddCommand(acq, "TriggerSoftware");
                 AddEnum(acq, "ExposureAuto", "Off=0,Once=1,Continuous=2");
                 AddFloat(acq, "ExposureTime", 10000, 20, 1000000);

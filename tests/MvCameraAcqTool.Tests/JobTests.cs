@@ -74,6 +74,16 @@ namespace MvCameraAcqTool.Tests
                 Assert.True(h.F<Button>("bnOpen").Enabled && h.F<ComboBox>("cbDeviceList").Enabled);
                 Assert.False(h.F<Button>("bnClose").Enabled);
                 Assert.Empty(h.Boxes);
+
+                // Close while live preview runs: grabbing stops once the loop has ended, then the camera closes.
+                h.Open(GigE);
+                h.F<CheckBox>("checkBoxLivePreview").Checked = true;
+                Pump(100);
+                h.Click("bnClose");
+                WaitFor(() => !h.Tool.bIsOpened);
+                Pump(100);
+                Assert.Empty(h.Boxes);
+                Assert.False(h.F<Button>("bnClose").Enabled || h.F<Button>("btnStart").Enabled || h.F<Button>("btnStop").Enabled);
             });
         }
 
@@ -125,6 +135,9 @@ namespace MvCameraAcqTool.Tests
                 Assert.Equal("Accept: ", h.Status);
                 Assert.Equal(4u, Enum(h.Tool.Parameters, "PreampGain"));
                 Assert.Empty(h.Boxes);
+                h.Enter("textBoxGain", "2.5"); // PreampGain takes whole numbers
+                Assert.Equal(new[] { "Input error" }, h.Boxes);
+                Assert.Equal(4u, h.Tool.PreampGain);
             });
         }
 
@@ -189,6 +202,8 @@ namespace MvCameraAcqTool.Tests
                 Assert.Equal(7u, Enum(p, "TriggerSource"));
                 h.Choose("cbTriggerActivation", "FallingEdge");
                 Assert.Equal(1u, Enum(p, "TriggerActivation"));
+                h.Choose("cbTriggerActivation", "AnyEdge"); // third entry, value 4
+                Assert.Equal(4u, Enum(p, "TriggerActivation"));
                 Assert.True(h.F<Button>("btnTiggerSoftware").Enabled);
 
                 // A run waits for the frame the software trigger button makes.
@@ -265,6 +280,7 @@ namespace MvCameraAcqTool.Tests
                 cam.Add("Width"); // set on the settings page, refused here
                 Assert.Equal(new[] { "Unsupport node, config the node in 'settings' page" }, h.Boxes);
                 string[] offered = cam.Add("GevSCPSPacketSize");
+                Assert.Equal("GevSCPSPacketSize", cam.Saved);
                 Assert.Contains("TriggerSoftware", offered);
                 Assert.DoesNotContain("EventNotification", offered);
                 card.Add("StreamBufferCount");
@@ -280,8 +296,19 @@ namespace MvCameraAcqTool.Tests
                 Assert.Equal(16, Int(h.Tool.FrameGrabber.Parameters, "StreamBufferCount").nCurValue);
 
                 cam.Delete(0);
+                Assert.Equal("", cam.Saved);
                 Assert.Empty(h.Tool.CameraCustomProperties);
                 Assert.Single(h.Tool.FrameGrabberCustomProperties);
+
+                // A saved node this camera lacks gets no row, and each row still edits its own node.
+                h.F<TabControl>("tabControl").SelectedIndex = 0;
+                h.Click("bnClose");
+                h.Boxes.Clear();
+                h.Tool.CameraCustomProperties.Add(new NodeInfo { NodeName = "NoSuchNode", NodeType = MyCamera.MV_XML_InterfaceType.IFT_IInteger, NodeValue = "1" });
+                h.Tool.CameraCustomProperties.Add(new NodeInfo { NodeName = "GevSCPSPacketSize", NodeType = MyCamera.MV_XML_InterfaceType.IFT_IInteger, NodeValue = "3000" });
+                h.Open(GenTLGigE);
+                new ParamsPage(h, CameraTab).Row(0).Text = "2000";
+                Assert.Equal("GevSCPSPacketSize=2000", string.Join(",", h.Tool.CameraCustomProperties.Select(n => n.NodeName + "=" + n.NodeValue)));
             });
         }
 
@@ -439,7 +466,13 @@ namespace MvCameraAcqTool.Tests
             h = host;
             page = h.Tab(text);
             Assert.NotNull(page);
+            EventInfo changed = page.GetType().GetEvent("NodesChanged");
+            Action save = () => Saved = string.Join(",", ((System.Collections.Generic.List<NodeInfo>)page.GetType().GetProperty("NodeInfos").GetValue(page)).Select(n => n.NodeName));
+            changed.AddEventHandler(page, Delegate.CreateDelegate(changed.EventHandlerType, save, "Invoke"));
         }
+
+        /// <summary>What an owner that saves on NodesChanged saves: the page's nodes as it is raised.</summary>
+        public string Saved;
 
         ListView List { get { return (ListView)Host.Get(page, "listView"); } }
 

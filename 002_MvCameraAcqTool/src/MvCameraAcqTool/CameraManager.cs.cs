@@ -100,22 +100,28 @@ namespace MvCameraAcqTool
                         return nRet;
                     }
                 }
+
+
+
+                // Runs inside the lock, like the count below. For a device already grabbing it
+                // returns MV_OK at once.
+                nRet = cameraInfo.cameraModule.StartGrabbing();
+                if (MyCamera.MV_OK != nRet)
+                {
+                    // A device that no caller holds yet is closed again and leaves the list.
+                    if (0 == cameraInfo.OpenCount && MyCamera.MV_OK == cameraInfo.cameraModule.Close())
+                    {
+                        cameraInfos.Remove(cameraInfo);
+                    }
+                    return nRet;
+                }
+
+                // 赋值
+                camera = cameraInfo.cameraModule;
+
+                // 增加打开计数
+                cameraInfo.OpenCount++;
             }
-
-
-
-            // Runs outside the lock. For a device already grabbing it returns MV_OK at once.
-            nRet = cameraInfo.cameraModule.StartGrabbing();
-            if (MyCamera.MV_OK != nRet)
-            {
-                return nRet;
-            }
-
-            // 赋值
-            camera = cameraInfo.cameraModule;
-
-            // 增加打开计数
-            cameraInfo.OpenCount++;
 
             return nRet;
         }

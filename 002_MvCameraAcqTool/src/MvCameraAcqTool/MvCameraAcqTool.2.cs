@@ -94,6 +94,10 @@ namespace MvCameraAcqTool
         private IntPtr ptrDstBuffer = IntPtr.Zero;    //Destination image buffer
         private IntPtr ptrConvertRGBBuffer = IntPtr.Zero;
         private IntPtr ptrBmpRGBBuffer = IntPtr.Zero;
+        // Each array above stays pinned while its pointer is kept; Dispose frees the pins.
+        private GCHandle hHBByteArray;
+        private GCHandle hConvertByteArray;
+        private GCHandle hBmpByteArray;
         #endregion Member variables
 
         #region Constructors
@@ -111,6 +115,10 @@ namespace MvCameraAcqTool
             if (otherTool._InputImageGrey8 != null)
             {
                 _InputImageGrey8= otherTool._InputImageGrey8.Copy();
+            }
+            if (otherTool._InputImageRgb24 != null)
+            {
+                _InputImageRgb24 = otherTool._InputImageRgb24.Copy(CogImageCopyModeConstants.CopyPixels);
             }
 
             if (otherTool._OutputImage != null)
@@ -130,6 +138,9 @@ namespace MvCameraAcqTool
             }
 
             this._CopyTwice = otherTool._CopyTwice;
+            // The serial number lets the copy find its camera again.
+            this._CameraSn = otherTool._CameraSn;
+            this._IsColor = otherTool._IsColor;
 
         }
 
@@ -174,6 +185,18 @@ namespace MvCameraAcqTool
         {
             DebugInfo("MvCameraAcqTool Dispose(bool disposing)");
             CloseDevice();
+            if (hHBByteArray.IsAllocated)
+            {
+                hHBByteArray.Free();
+            }
+            if (hConvertByteArray.IsAllocated)
+            {
+                hConvertByteArray.Free();
+            }
+            if (hBmpByteArray.IsAllocated)
+            {
+                hBmpByteArray.Free();
+            }
             base.Dispose(disposing);
         }
         #endregion
@@ -661,15 +684,18 @@ namespace MvCameraAcqTool
             m_MyCamera.MV_CC_SetEnumValue_NET("AcquisitionMode", (uint)MyCamera.MV_CAM_ACQUISITION_MODE.MV_ACQ_MODE_SINGLE);
             
             MyCamera.MVCC_INTVALUE_EX stParam = new MyCamera.MVCC_INTVALUE_EX();
+            // From here on a failure closes the device again, so that the next open starts afresh.
             nRet = m_MyCamera.MV_CC_GetIntValueEx_NET("Height", ref stParam);
             if (MyCamera.MV_OK != nRet)
             {
+                CloseDevice();
                 return nRet;
             }
             uint nHeight = (uint)stParam.nCurValue;
             nRet = m_MyCamera.MV_CC_GetIntValueEx_NET("Width", ref stParam);
             if (MyCamera.MV_OK != nRet)
             {
+                CloseDevice();
                 return nRet;
             }
             uint nWidth = (uint)stParam.nCurValue;
@@ -678,6 +704,7 @@ namespace MvCameraAcqTool
             nRet = m_MyCamera.MV_CC_GetEnumValue_NET("PixelFormat", ref stEnumValue);
             if(nRet != 0)
             {
+                CloseDevice();
                 return nRet;
             }
             // Whether the camera is colour is taken from the configured PixelFormat at open.
@@ -690,6 +717,7 @@ namespace MvCameraAcqTool
             nRet = m_MyCamera.MV_CC_GetIntValue_NET("PayloadSize", ref stIntValue);
             if (MyCamera.MV_OK != nRet)
             {
+                CloseDevice();
                 return nRet;
             }
 
@@ -697,6 +725,7 @@ namespace MvCameraAcqTool
             nRet = m_MyCamera.MV_CC_StartGrabbingEx_NET(0);
             if (MyCamera.MV_OK != nRet)
             {
+                CloseDevice();
                 return nRet;
             }
             m_MyCamera.MV_CC_SetIntValue_NET("TLParamsLocked", 1);
@@ -706,6 +735,7 @@ namespace MvCameraAcqTool
             nRet = m_MyCamera.MV_CC_GetStringValue_NET("DeviceSerialNumber", ref stStrValue);
             if (MyCamera.MV_OK != nRet)
             {
+                CloseDevice();
                 return nRet;
             }
             // After a successful open, _CameraSn is overwritten with the serial number read back
@@ -881,6 +911,10 @@ namespace MvCameraAcqTool
                 uint nDstBufSize = (uint)stFrameOutInfo.stFrameInfo.nWidth * (uint)stFrameOutInfo.stFrameInfo.nHeight * 4;
                 if (nHBDecodeSize < nDstBufSize)
                 {
+                    if (hHBByteArray.IsAllocated)
+                    {
+                        hHBByteArray.Free();
+                    }
                     HBByteArray = new byte[nDstBufSize];
                     if (HBByteArray == null)
                     {
@@ -888,9 +922,10 @@ namespace MvCameraAcqTool
                     }
 
                     nHBDecodeSize = nDstBufSize;
-                    // The decode writes into this managed array through a raw pointer, and the
-                    // array is not pinned. The pointer is refreshed whenever the array is
+                    // The decode writes into this managed array through a raw pointer, so the
+                    // array is pinned. The pin and the pointer are renewed whenever the array is
                     // reallocated.
+                    hHBByteArray = GCHandle.Alloc(HBByteArray, GCHandleType.Pinned);
                     this.ptrDstBuffer = Marshal.UnsafeAddrOfPinnedArrayElement(HBByteArray, 0);
                 }
 
@@ -909,12 +944,14 @@ namespace MvCameraAcqTool
                     {
                         DebugInfo("MV_CC_HB_Decode_NET buffer overflow,try again");
                         nHBDecodeSize = stDecodeParam.nDstBufLen;
+                        hHBByteArray.Free();
                         HBByteArray = new byte[nHBDecodeSize];
                         if (HBByteArray == null)
                         {
                             return MyCamera.MV_E_RESOURCE;
                         }
 
+                        hHBByteArray = GCHandle.Alloc(HBByteArray, GCHandleType.Pinned);
                         this.ptrDstBuffer = Marshal.UnsafeAddrOfPinnedArrayElement(HBByteArray, 0);
                         stDecodeParam.nDstBufSize = stDecodeParam.nDstBufLen;
                         stDecodeParam.pDstBuf = ptrDstBuffer;
@@ -973,11 +1010,16 @@ namespace MvCameraAcqTool
                     int nConvertSize = (int)(stFrameInfo.nWidth * stFrameInfo.nHeight * 3);
                     if (nConvertByteSize < nConvertSize)
                     {
+                        if (hConvertByteArray.IsAllocated)
+                        {
+                            hConvertByteArray.Free();
+                        }
                         ConvertByteArray = new byte[nConvertSize];
                         if (ConvertByteArray == null)
                         {
                             return MyCamera.MV_E_RESOURCE;
                         }
+                        hConvertByteArray = GCHandle.Alloc(ConvertByteArray, GCHandleType.Pinned);
                         this.ptrConvertRGBBuffer = Marshal.UnsafeAddrOfPinnedArrayElement(ConvertByteArray, 0);
 
                         nConvertByteSize = nConvertSize;
@@ -996,6 +1038,10 @@ namespace MvCameraAcqTool
                 int nImageBufferLen = nRgbLen * (int)(stFrameInfo.nHeight) + 2048;
                 if (nBmpBufferSize < nImageBufferLen)
                 {
+                    if (hBmpByteArray.IsAllocated)
+                    {
+                        hBmpByteArray.Free();
+                    }
                     _byteArrImageData = new byte[nImageBufferLen];
                     if (_byteArrImageData == null)
                     {
@@ -1003,6 +1049,7 @@ namespace MvCameraAcqTool
                         // an error.
                         return result;
                     }
+                    hBmpByteArray = GCHandle.Alloc(_byteArrImageData, GCHandleType.Pinned);
                     this.ptrBmpRGBBuffer = Marshal.UnsafeAddrOfPinnedArrayElement(_byteArrImageData, 0);
 
                     nBmpBufferSize = nImageBufferLen;
@@ -1016,9 +1063,9 @@ namespace MvCameraAcqTool
                 pSaveParam.pImageBuffer = ptrBmpRGBBuffer;
                 pSaveParam.nBufferSize = (uint)nImageBufferLen;
                 pSaveParam.enImageType = MyCamera.MV_SAVE_IAMGE_TYPE.MV_Image_Bmp;
-                // The BMP is written into ptrBmpRGBBuffer, but the Bitmap below reads that same
-                // buffer from offset 0 with stride width*3. It relies on this layout rather than
-                // parsing a header.
+                // The BMP is written into ptrBmpRGBBuffer. The Bitmap below reads its pixels where
+                // the file header's bfOffBits (bytes 10 to 13) points, with rows padded to a
+                // multiple of 4 bytes as BMP stores them.
                 pSaveParam.iMethodValue = 2;
                 result = m_MyCamera.MV_CC_SaveImageEx_NET(ref pSaveParam);
                 if (result != MyCamera.MV_OK) 
@@ -1027,14 +1074,15 @@ namespace MvCameraAcqTool
                 }
                 else
                 {
-                    int bitmapStride = (int)(stFrameInfo.nWidth * 3);
+                    int bitmapStride = (int)(stFrameInfo.nWidth * 3 + 3) / 4 * 4;
                     // 将图像转换成CogImage24PlanarColor
-                    Bitmap bitmap = new Bitmap((int) (stFrameInfo.nWidth), (int) (stFrameInfo.nHeight),bitmapStride, PixelFormat.Format24bppRgb, ptrBmpRGBBuffer);
+                    Bitmap bitmap = new Bitmap((int) (stFrameInfo.nWidth), (int) (stFrameInfo.nHeight),bitmapStride, PixelFormat.Format24bppRgb, ptrBmpRGBBuffer + BitConverter.ToInt32(_byteArrImageData, 10));
                     // The bitmap is flipped this way, on the assumption that the BMP rows are
                     // stored bottom-up, so the image ends upright.
                     bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
 
                     CogImage24PlanarColor cogImageTemp = new CogImage24PlanarColor(bitmap);
+                    bitmap.Dispose();
                     DebugInfo("Convert to  CogImage24PlanarColor cost: " + stopWatch.ElapsedMilliseconds.ToString());
                     _IsColor = true;
                     // The result is copied with CopyPixels so the stored image no longer depends
@@ -1051,6 +1099,7 @@ namespace MvCameraAcqTool
             else if(IsMonoPixelFormat(stFrameInfo.enPixelType))
             {
                 IntPtr pSrcMono = IntPtr.Zero;
+                GCHandle hSrcData = new GCHandle();
                 // Eight-bit Bayer formats are fed straight into the grey image without
                 // demosaicing, so the output is the raw mosaic at one byte per pixel. Every other
                 // mono format goes through ConvertToMono8 first.
@@ -1064,14 +1113,15 @@ namespace MvCameraAcqTool
                 }
                 else
                 {
-                    // This array is not pinned, but the grey root keeps a pointer into it. The
-                    // pointer must only be used before the Copy below, while the array is still
-                    // reachable through srcData.
+                    // The grey root keeps a pointer into this array, so it stays pinned until the
+                    // Copy below.
                     System.Byte[] srcData = new System.Byte[stFrameInfo.nWidth * stFrameInfo.nHeight];
+                    hSrcData = GCHandle.Alloc(srcData, GCHandleType.Pinned);
                     pSrcMono = Marshal.UnsafeAddrOfPinnedArrayElement(srcData, 0);
                     result = ConvertToMono8(m_MyCamera, pTemp, pSrcMono, stFrameInfo.nHeight, stFrameInfo.nWidth, stFrameInfo.enPixelType);
                     if (result != MyCamera.MV_OK)
                     {
+                        hSrcData.Free();
                         return result;
                     }
                 }
@@ -1096,6 +1146,10 @@ namespace MvCameraAcqTool
                 // Copy detaches the image from the frame buffer that GetOneFrame frees next.
                 // Keeping `grey` itself would leave the output pointing at released memory.
                 _InputImageGrey8 = grey.Copy();
+                if (hSrcData.IsAllocated)
+                {
+                    hSrcData.Free();
+                }
                 DebugInfo("cogImage8Root Copy cost" + stopWatch.ElapsedMilliseconds.ToString());
                 _InputImageRgb24 = null;
                 OnChanged(SfInputImage | 1L);

@@ -423,9 +423,9 @@ namespace MvCameraAcqTool
             }
             set
             {
-                // Unlike TriggerSource and TriggerSelector, nCurValue is sent as the numeric enum
-                // value rather than used as a list index.
-                camera.Parameters.SetEnumValue(value.KeyName, Convert.ToUInt32(value.nCurValue));
+                // As for TriggerSource and TriggerSelector, nCurValue is an index into
+                // SupportValueList, and the entry there is sent by name.
+                camera.Parameters.SetEnumValueByString(value.KeyName, value.SupportValueList[Convert.ToInt32(value.nCurValue)]);
             }
         }
 
@@ -921,6 +921,10 @@ namespace MvCameraAcqTool
             MV_FRAME_OUT stFrameOut = new MV_FRAME_OUT();
             bool bConvert = false;
             MV_CC_HB_DECODE_PARAM stHBDecode = new MV_CC_HB_DECODE_PARAM();
+            // The decode and conversion arrays stay pinned while native code writes to them and
+            // the frame is built from them; Handle frees the pins.
+            GCHandle hHBByteArray = new GCHandle();
+            GCHandle hConvertByteArray = new GCHandle();
             Stopwatch _sw = new Stopwatch();
             _sw.Start();
             nRet = camera.VPCamera.MV_CC_GetImageBuffer_NET(ref stFrameOut, Timeout);
@@ -951,6 +955,7 @@ namespace MvCameraAcqTool
                         }
                         nHBDecodeSize = nHBDeNeedWidth;
                     }
+                    hHBByteArray = GCHandle.Alloc(HBByteArray, GCHandleType.Pinned);
                     IntPtr pDstPoniter = Marshal.UnsafeAddrOfPinnedArrayElement(HBByteArray, 0);
 
                     stHBDecode.pSrcBuf = stFrameOut.pBufAddr;
@@ -967,12 +972,14 @@ namespace MvCameraAcqTool
                         {
                             DebugInfo("MV_CC_HB_Decode_NET buffer overflow,try again");
                             nHBDecodeSize = stHBDecode.nDstBufLen;
+                            hHBByteArray.Free();
                             HBByteArray = new byte[nHBDecodeSize];
                             if (HBByteArray == null)
                             {
                                 nRet = (int)MyCamera.MV_E_RESOURCE;
                                 goto Handle;
                             }
+                            hHBByteArray = GCHandle.Alloc(HBByteArray, GCHandleType.Pinned);
                             pDstPoniter = Marshal.UnsafeAddrOfPinnedArrayElement(HBByteArray, 0);
                             stHBDecode.nDstBufSize = stHBDecode.nDstBufLen;
                             stHBDecode.pDstBuf = pDstPoniter;
@@ -1052,6 +1059,7 @@ namespace MvCameraAcqTool
                         }
                         nConvertByteSize = nConvertDataSize;
                     }
+                    hConvertByteArray = GCHandle.Alloc(ConvertByteArray, GCHandleType.Pinned);
 
                     if (_needOutputColorImage)
                     {
@@ -1104,6 +1112,8 @@ namespace MvCameraAcqTool
                     int stride = stFrameInfo.nWidth * 3;
                     Bitmap img = new Bitmap((int)stFrameInfo.nWidth, (int)stFrameInfo.nHeight, stride, PixelFormat.Format24bppRgb, pTemp);
                     _InputImageRgb24 = new CogImage24PlanarColor(img);
+                    // The colour image holds its own copy of the pixels, so the Bitmap is released.
+                    img.Dispose();
                     DebugInfo("Convert to  CogImage24PlanarColor cost: " + _sw.ElapsedMilliseconds.ToString());
                     // Only one of the two input images is set per frame and the other is cleared.
                     // InternalRun and InternalCreateCurrentRecord pick the image that matches
@@ -1137,6 +1147,14 @@ namespace MvCameraAcqTool
         // error that ended the frame; the free result is only logged.
         Handle:
             //释放图像
+            if (hHBByteArray.IsAllocated)
+            {
+                hHBByteArray.Free();
+            }
+            if (hConvertByteArray.IsAllocated)
+            {
+                hConvertByteArray.Free();
+            }
 
             int nFreeRet = camera.VPCamera.MV_CC_FreeImageBuffer_NET(ref stFrameOut);
             DebugInfo("MV_CC_FreeImageBuffer_NET " + nFreeRet.ToString() + " cost: " + _sw.ElapsedMilliseconds.ToString());
@@ -1205,10 +1223,11 @@ namespace MvCameraAcqTool
             stPixelConvertParam.nHeight = nHeight;
             stPixelConvertParam.enSrcPixelType = nPixelType;
             uint nSrcPixelTypeValue = (uint)nPixelType;
-            // Here bytes per pixel is rounded down before the multiply. A field of 24 gives 3, so
-            // 1280 x 1024 gives 3,932,160 bytes.
-            uint nSrcBitByteCnt = ((nSrcPixelTypeValue >> 16) & 0x00ff) >> 3;
-            stPixelConvertParam.nSrcDataLen = nWidth * nHeight * nSrcBitByteCnt;
+            // As in ConvertToMono8, bits per pixel are multiplied in before dividing by 8, so
+            // packed 10- and 12-bit formats (a field of 12) count 1.5 bytes per pixel. A field of
+            // 24 at 1280 x 1024 gives 3,932,160 bytes.
+            uint nSrcBitCnt = (nSrcPixelTypeValue >> 16) & 0x00ff;
+            stPixelConvertParam.nSrcDataLen = (nWidth * nHeight * nSrcBitCnt) >> 3;
             stPixelConvertParam.nDstBufferSize = (nWidth * nHeight * (0x0018) >> 3);
             stPixelConvertParam.pDstBuffer = pDst;
             stPixelConvertParam.enDstPixelType = MvGvspPixelType.PixelType_Gvsp_BGR8_Packed;
@@ -1588,8 +1607,11 @@ namespace MvCameraAcqTool
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A failure while writing, such as stored text that does not parse, fails the run.
+                ErrorMessage = ex.Message;
+                return (int)MyCamera.MV_E_UNKNOW;
             }
             finally
             {

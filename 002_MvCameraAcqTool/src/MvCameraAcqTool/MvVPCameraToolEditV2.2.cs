@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Data;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 
 using Cognex.VisionPro;
 
@@ -13,6 +14,7 @@ namespace MvCameraAcqTool
     public class MvVPCameraToolEditV2 : CogToolEditControlBaseV2
     {
         private bool bIsContinue = false;
+        private Thread bnContinueModeThread = null;
 
         private IContainer components;
         private CheckBox chkCopyTwice;
@@ -574,7 +576,7 @@ namespace MvCameraAcqTool
             // true; setting it afterwards could let the thread exit at once.
             bIsContinue = true;
 
-            Thread bnContinueModeThread = new Thread(ContinueGetFrame);
+            bnContinueModeThread = new Thread(ContinueGetFrame);
 
             bnContinueModeThread.Start();
 
@@ -595,14 +597,18 @@ namespace MvCameraAcqTool
 
         }
 
-        private void btnContinueGrabOff_Click(object sender, EventArgs e)
+        private async void btnContinueGrabOff_Click(object sender, EventArgs e)
         {
-            // Clearing the flag does not wait for the worker. A frame may still be in flight when
-            // the image buffer below is cleared.
+            // The worker is awaited after the flag is cleared, so no frame is in flight when the
+            // image buffer below is cleared, and the start button comes back only then.
             bIsContinue = false;
 
-            btnContinueGrabOn.Enabled = true;
             btnContinueGrabOff.Enabled = false;
+            if (bnContinueModeThread != null)
+            {
+                await Task.Run(() => bnContinueModeThread.Join());
+            }
+            btnContinueGrabOn.Enabled = true;
 
             if (Subject != null)
             {
@@ -610,16 +616,20 @@ namespace MvCameraAcqTool
             }
         }
 
-        private void bnClose_Click(object sender, EventArgs e)
+        private async void bnClose_Click(object sender, EventArgs e)
         {
             if (Subject == null)
             {
                 return;
             }
-            Subject.CloseDevice();
-            // The device is closed before the flag is cleared, so the grab loop can make one more
-            // GetOneFrame call against the closed device.
+            // The grab loop is stopped and awaited before the device closes, so it makes no call
+            // against the closed device.
             bIsContinue = false;
+            if (bnContinueModeThread != null)
+            {
+                await Task.Run(() => bnContinueModeThread.Join());
+            }
+            Subject.CloseDevice();
             EnableControl(false);
             btnContinueGrabOff.Enabled = false;
             btnContinueGrabOn.Enabled = false;

@@ -554,13 +554,20 @@ namespace MvCameraAcqTool
         /// Parameter pages describe the opened device, so they are removed and disposed on close.
         /// They are rebuilt on the next open.
         /// </summary>
-        private void bnClose_Click(object sender, EventArgs e)
+        private async void bnClose_Click(object sender, EventArgs e)
         {
             if (Subject == null)
             {
                 return;
             }
             // 退出时关闭相机资源
+            // A running preview loop is ended and awaited first. The stop handler then finds it
+            // finished and stops grabbing at once, before the device closes.
+            bIsContinue = false;
+            if (task != null)
+            {
+                await task;
+            }
             btnStop_Click(sender, e);
             Subject.CloseDevice();
 
@@ -592,7 +599,16 @@ namespace MvCameraAcqTool
                 {
                     if (Subject.IsPreamGain())
                     {
-                        Subject.PreampGain = Convert.ToUInt32(textBoxGain.Text);
+                        uint nPreampGain = 0;
+                        // PreampGain takes whole, non-negative numbers only.
+                        if (uint.TryParse(textBoxGain.Text, out nPreampGain))
+                        {
+                            Subject.PreampGain = nPreampGain;
+                        }
+                        else
+                        {
+                            ShowErrorMsg("Input error", 0);
+                        }
                     }
                     else
                     {
@@ -1024,11 +1040,12 @@ namespace MvCameraAcqTool
                 }
 
             }
-            // live preview mode or trigger mode, ROI setting is not allowed
-            this.tbHeight.Enabled = !flag;
-            this.tbWidth.Enabled = !flag;
-            this.tbOffsetX.Enabled = !flag;
-            this.tbOffsetY.Enabled = !flag;
+            // live preview mode or trigger mode, ROI setting is not allowed; nor while grabbing
+            bool bIsGrabbing = Subject != null && Subject.IsGrabbing;
+            this.tbHeight.Enabled = !flag && !bIsGrabbing;
+            this.tbWidth.Enabled = !flag && !bIsGrabbing;
+            this.tbOffsetX.Enabled = !flag && !bIsGrabbing;
+            this.tbOffsetY.Enabled = !flag && !bIsGrabbing;
         }
 
         /// <summary>

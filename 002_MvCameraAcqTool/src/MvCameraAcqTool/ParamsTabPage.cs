@@ -29,7 +29,8 @@ namespace MvCameraAcqTool
         public event NodeInfosChangedEvent NodesChanged;
         /// <summary>
         /// Setting this rebuilds every row from the live camera values, not from the stored
-        /// NodeValue strings. Each control added raises NodesChanged through ControlAdded.
+        /// NodeValue strings. Each control added raises NodesChanged through ControlAdded. Only the
+        /// entries that get a row are kept, so indexes still match.
         /// </summary>
         public List<NodeInfo> NodeInfos
         {
@@ -42,6 +43,7 @@ namespace MvCameraAcqTool
             {
                 listView.Items.Clear();
                 listView.Controls.Clear();
+                _nodeInfos = new List<NodeInfo>();
                 foreach (var nodeInfo in value)
                 {
                     MyCamera.MV_XML_InterfaceType interfaceName = MyCamera.MV_XML_InterfaceType.IFT_IValue;
@@ -52,11 +54,11 @@ namespace MvCameraAcqTool
                     // A node whose value can't be read, or whose type has no editor, gets no row.
                     if (control != null)
                     {
+                        _nodeInfos.Add(nodeInfo);
                         listView.Controls.Add(control);
                         listView.Items.Add(listViewItem);
                     }
                 }
-                _nodeInfos = value;
             }
         }
 
@@ -254,6 +256,7 @@ namespace MvCameraAcqTool
             dialog.ShowDialog();
 
             string nodeName = dialog.SelectedNodeName;
+            dialog.Dispose();
             // The dialog leaves SelectedNodeName empty when it closes without a leaf being picked.
             if (nodeName.Length == 0)
             {
@@ -273,11 +276,6 @@ namespace MvCameraAcqTool
                 MessageBox.Show("Unsupport node, NodeName:" + nodeName);
                 return;
             }
-            // The control and the item are appended together so their indexes match the entry
-            // added to _nodeInfos below.
-            listView.Controls.Add(control);
-            listView.Items.Add(listViewItem);
-
             NodeInfo nodeInfo = new NodeInfo();
             nodeInfo.NodeName = nodeName;
             nodeInfo.NodeType = nodeInterfaceType;
@@ -290,6 +288,10 @@ namespace MvCameraAcqTool
                 nodeInfo.NodeValue = cb.Checked.ToString();
             }
             _nodeInfos.Add(nodeInfo);
+            // The control and the item are appended together so their indexes match the entry
+            // added to _nodeInfos above, which NodesChanged, raised by the control, already holds.
+            listView.Controls.Add(control);
+            listView.Items.Add(listViewItem);
         }
 
         void DeleteButton_Click(object sender, EventArgs e)
@@ -300,10 +302,11 @@ namespace MvCameraAcqTool
 
                 foreach (ListViewItem item in listView.SelectedItems)
                 {
-                    // The control and the node entry are removed by the item's index before the
-                    // item itself is removed, while that index still points at the same row.
-                    listView.Controls.RemoveAt(item.Index);
+                    // The node entry and the control are removed by the item's index before the
+                    // item itself is removed, while that index still points at the same row. The
+                    // entry goes first, so NodesChanged, raised by the control, no longer sees it.
                     _nodeInfos.RemoveAt(item.Index);
+                    listView.Controls.RemoveAt(item.Index);
                     listView.Items.Remove(item);
                 }
 
