@@ -1,5 +1,5 @@
 /* Stand-in for the frame-grabber SDK's native library (MVFGControl.dll / libMVFGControl.so):
- * the struct layouts of 001_MvFGCtrlCNET/src/CStructDefine.cs, byte for byte, and what the
+ * the struct layouts of MvFGCtrlC.NET/CStructDefine.cs, byte for byte, and what the
  * stand-in's sources share. A simulated machine, not a driver. */
 #ifndef MVFGCONTROL_STANDIN_H
 #define MVFGCONTROL_STANDIN_H
