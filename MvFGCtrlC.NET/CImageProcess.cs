@@ -28,7 +28,6 @@ namespace MvFGCtrlC.NET
         /// </summary>
         public CImageProcess(CInterface cInterface)
         {
-            cInterface.GetHandle();
             _hPort = cInterface.GetHandle();
         }
 
@@ -37,7 +36,6 @@ namespace MvFGCtrlC.NET
         /// </summary>
         public CImageProcess(CStream cStream)
         {
-            cStream.GetHandle();
             _hPort = cStream.GetHandle();
         }
 

@@ -22,8 +22,7 @@ namespace MvFGCtrlC.NET
             }
             byte[] bString = new byte[nLength];
             Marshal.Copy(ptrString, bString, 0, nLength);
-            string strVersion = Encoding.UTF8.GetString(bString);
-            return strVersion;
+            return Encoding.UTF8.GetString(bString);
         }
 
         public Int32 UpdateInterfaceList(uint nTLayerType, ref bool bChanged)
@@ -151,8 +150,7 @@ namespace MvFGCtrlC.NET
         /// </summary>
         public static IntPtr MV_MEM_Alloc(uint nSize, uint nAlign)
         {
-            IntPtr ptrBufferHandle = CMVFGRefC.MV_MEM_Alloc(nSize, nAlign);
-            return ptrBufferHandle;
+            return CMVFGRefC.MV_MEM_Alloc(nSize, nAlign);
         }
 
         public static void MV_MEM_Free(IntPtr ptrBuffer)

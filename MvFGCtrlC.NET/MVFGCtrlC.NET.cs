@@ -286,7 +286,7 @@ namespace MvFGCtrlC.NET
             // so Announce later sees a null array and fails.
             if (PayloadSize == 0 || BufferCount == 0)
             {
-                return unchecked((Int32)0x80190009);
+                return CErrorCode.MV_FG_ERR_INVALID_PARAMETER;
             }
 
             // One contiguous block holds BufferCount payloads back to back. The product is taken
@@ -294,13 +294,13 @@ namespace MvFGCtrlC.NET
             UInt64 nSize = (UInt64)PayloadSize * BufferCount;
             if (nSize > Int32.MaxValue)
             {
-                return unchecked((Int32)0x80190020);
+                return CErrorCode.MV_FG_ERR_RESOURCE_EXHAUSTED;
             }
             _byteArray = new byte[nSize];
 
             if (_byteArray == null)
             {
-                return unchecked((Int32)0x80190020);
+                return CErrorCode.MV_FG_ERR_RESOURCE_EXHAUSTED;
             }
 
             return 0;
@@ -310,7 +310,7 @@ namespace MvFGCtrlC.NET
         {
             if (_byteArray == null || _cStream == null)
             {
-                return unchecked((Int32)0x80190002);
+                return CErrorCode.MV_FG_ERR_NOT_INITIALIZED;
             }
 
             Int32 n32Ret = 0;
@@ -490,7 +490,7 @@ namespace MvFGCtrlC.NET
             cBuffer = new CBuffer(pHandle);
             if (null == cBuffer)
             {
-                return unchecked((Int32)0x80190020);
+                return CErrorCode.MV_FG_ERR_RESOURCE_EXHAUSTED;
             }
 
             return n32Ret;
@@ -566,7 +566,7 @@ namespace MvFGCtrlC.NET
             cBuffer = new CBuffer(pHandle);
             if (null == cBuffer)
             {
-                return unchecked((Int32)0x80190020);
+                return CErrorCode.MV_FG_ERR_RESOURCE_EXHAUSTED;
             }
 
             return n32Ret;
@@ -614,7 +614,7 @@ namespace MvFGCtrlC.NET
         {
             if (null == cMultiBuffer)
             {
-                return unchecked((Int32)0x80190009);
+                return CErrorCode.MV_FG_ERR_INVALID_PARAMETER;
             }
 
             Int32 n32Ret = cMultiBuffer.Revoke();
@@ -664,7 +664,7 @@ namespace MvFGCtrlC.NET
 
                     if (cMultiBuffer == null)
                     {
-                        n32Ret = unchecked((Int32)0x80190014);
+                        n32Ret = CErrorCode.MV_FG_ERR_NOT_AVAILABLE;
                         break;
                     }
                 }
@@ -675,7 +675,7 @@ namespace MvFGCtrlC.NET
                         // On a mixed-group result the out parameter is cleared, so the caller
                         // never receives a group holding foreign buffers.
                         cMultiBuffer = null;
-                        n32Ret = unchecked((Int32)0x80190019);
+                        n32Ret = CErrorCode.MV_FG_ERR_INVALID_VALUE;
                         break;
                     }
                 }
