@@ -368,7 +368,7 @@ namespace MvCameraAcqTool
             {
                 // The camera is set by symbol name, using the entry of SupportValueList that
                 // nCurValue indexes. nCurValue must therefore be a valid index into that list.
-                m_MyCamera.MV_CC_SetEnumValueByString_NET(value.KeyName, value.SupportValueList[Convert.ToInt32(value.nCurValue)]);
+                m_MyCamera.MV_CC_SetEnumValueByString_NET(value.KeyName, value.SupportValueList[value.nCurValue]);
             }
         }
 
@@ -535,8 +535,8 @@ namespace MvCameraAcqTool
                 message = "Copied twice!";
             }
 
-            // The output-image change is raised together with bit 2 of the state flags.
-            OnChanged(SfOutputImage | 2L);
+            // The output-image change is raised together with SfCreateLastRunRecord.
+            OnChanged(SfOutputImage | SfCreateLastRunRecord);
             return CogToolResultConstants.Accept;
         }
         #endregion

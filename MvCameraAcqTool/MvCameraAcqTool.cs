@@ -31,7 +31,7 @@ namespace MvCameraAcqTool
     [CogDefaultToolInputTerminalAttribute(4,   "Timeout", "Timeout")]
     [CogDefaultToolInputTerminalAttribute(0,   "AnalogGain", "AnalogGain")]
 
-    [Editor((typeof(MvVPCameraToolEditV2)), typeof(Control))]
+    [Editor(typeof(MvVPCameraToolEditV2), typeof(Control))]
 
     #region output of tool
 
@@ -192,11 +192,9 @@ namespace MvCameraAcqTool
             DebugInfo("MvCameraAcqTool(SerializationInfo info, StreamingContext context)");
             DebugInfo("MvCameraAcqTool SerializationInfo Enumerator start");
             SerializationInfoEnumerator el = info.GetEnumerator();
-            string tmp;
             while (el.MoveNext())
             {
-                tmp = el.Name + " " + el.Value;
-                DebugInfo(tmp);
+                DebugInfo(el.Name + " " + el.Value);
             }
 
             // With no serial number there is nothing to reopen, so the tool stays closed and
@@ -223,7 +221,7 @@ namespace MvCameraAcqTool
                     {
                         ICamera stCamera = null;
                         nRet = cameraManager.OpenCamera(stDeviceInfo, out stCamera);
-                        if(nRet != (int)MyCamera.MV_OK)
+                        if(nRet != MyCamera.MV_OK)
                         {
                             break;
                         }
@@ -412,7 +410,7 @@ namespace MvCameraAcqTool
             {
                 // nCurValue is an index into SupportValueList, as filled by GetEnumInfo. An index
                 // outside the list throws ArgumentOutOfRangeException.
-                camera.Parameters.SetEnumValueByString(value.KeyName, value.SupportValueList[Convert.ToInt32(value.nCurValue)]);
+                camera.Parameters.SetEnumValueByString(value.KeyName, value.SupportValueList[value.nCurValue]);
             }
         }
         public EnumInfo TriggerActivation
@@ -425,7 +423,7 @@ namespace MvCameraAcqTool
             {
                 // As for TriggerSource and TriggerSelector, nCurValue is an index into
                 // SupportValueList, and the entry there is sent by name.
-                camera.Parameters.SetEnumValueByString(value.KeyName, value.SupportValueList[Convert.ToInt32(value.nCurValue)]);
+                camera.Parameters.SetEnumValueByString(value.KeyName, value.SupportValueList[value.nCurValue]);
             }
         }
 
@@ -437,7 +435,7 @@ namespace MvCameraAcqTool
             }
             set
             {
-                camera.Parameters.SetEnumValueByString(value.KeyName, value.SupportValueList[Convert.ToInt32(value.nCurValue)]);
+                camera.Parameters.SetEnumValueByString(value.KeyName, value.SupportValueList[value.nCurValue]);
             }
         }
 
@@ -488,11 +486,11 @@ namespace MvCameraAcqTool
             // nulled partway through a grab.
             lock (cameraLock)
             {
-                string tmp = "";
-                nRet = SetRunningParameters(ref tmp);
-                if (nRet != (int)MyCamera.MV_OK)
+                string errorMessage = "";
+                nRet = SetRunningParameters(ref errorMessage);
+                if (nRet != MyCamera.MV_OK)
                 {
-                    message = tmp;
+                    message = errorMessage;
                     return CogToolResultConstants.Reject;
                 }
                 // Discards frames already queued, so the grab below cannot return one captured
@@ -501,12 +499,12 @@ namespace MvCameraAcqTool
                 camera.Parameters.SetCommandValue("AcquisitionStart");
                 nRet = GetOneFrame(); 
             }
-            if ((int)MyCamera.MV_OK != nRet)
+            if (MyCamera.MV_OK != nRet)
             {
                 message = "Get Image error. nRet:" + nRet.ToString("X");
                 // No frame within Timeout gives a Warning rather than a Reject. Every other grab
                 // error rejects.
-                if ((int)MyCamera.MV_E_NODATA == nRet)
+                if (MyCamera.MV_E_NODATA == nRet)
                 {
                     return CogToolResultConstants.Warning;
                 }
@@ -531,13 +529,13 @@ namespace MvCameraAcqTool
             {
                 newRecord.SubRecords.Add(new CogRecord("InputImage", typeof(ICogImage),
                                                     CogRecordUsageConstants.Result, false,
-                                                    (ICogImage)_InputImageRgb24, "InputImage"));
+                                                    _InputImageRgb24, "InputImage"));
             }
             else
             {
                 newRecord.SubRecords.Add(new CogRecord("InputImage", typeof(ICogImage),
                                                     CogRecordUsageConstants.Result, false,
-                                                    (ICogImage)_InputImageGrey8, "InputImage"));
+                                                    _InputImageGrey8, "InputImage"));
             }
             
         }
@@ -545,7 +543,7 @@ namespace MvCameraAcqTool
         {
             newRecord.SubRecords.Add(new CogRecord("OutputImage", typeof(ICogImage),
                                                     CogRecordUsageConstants.RunTimeUse, false,
-                                                    (ICogImage)OutputImage, "OutputImage"));
+                                                    OutputImage, "OutputImage"));
         }
         #endregion Public Methods
 
@@ -562,7 +560,7 @@ namespace MvCameraAcqTool
         {
             if (serialNum == null || serialNum.Length == 0)
             {
-                return (int)MyCamera.MV_E_PARAMETER;
+                return MyCamera.MV_E_PARAMETER;
             }
 
             int nRet = 0;
@@ -573,7 +571,7 @@ namespace MvCameraAcqTool
             {
                 ICamera stCamera = null;
                 nRet = cameraManager.OpenCamera(serialNum, out stCamera);
-                if (nRet != (int)MyCamera.MV_OK)
+                if (nRet != MyCamera.MV_OK)
                 {
                     return nRet;
                 }
@@ -592,7 +590,7 @@ namespace MvCameraAcqTool
 
             MVCC_STRINGVALUE stSn = new MVCC_STRINGVALUE();
             nRet = camera.Parameters.GetStringValue("DeviceSerialNumber", ref stSn);
-            if (nRet != (int)MyCamera.MV_OK)
+            if (nRet != MyCamera.MV_OK)
             {
                 return nRet;
             }
@@ -617,17 +615,17 @@ namespace MvCameraAcqTool
             FrameGrabberCustomProperties.Clear();
             _bIsOpened = false;
             _isParametersInited = false;
-            return (int)MyCamera.MV_OK;
+            return MyCamera.MV_OK;
         }
         public int ClearImageBuffer()
         {
             if (!_bIsOpened)
             {
-                return (int)MyCamera.MV_E_CALLORDER;
+                return MyCamera.MV_E_CALLORDER;
             }
             if (camera.VPCamera == null)
             {
-                return (int)MyCamera.MV_E_CALLORDER;
+                return MyCamera.MV_E_CALLORDER;
             }
             return camera.VPCamera.MV_CC_ClearImageBuffer_NET();
         }
@@ -650,7 +648,7 @@ namespace MvCameraAcqTool
 
             MV_XML_AccessMode pAccessMode = MV_XML_AccessMode.AM_NI;
             int  nRet = camera.VPCamera.MV_XML_GetNodeAccessMode_NET("PreampGain", ref pAccessMode);
-            if(nRet != (int)MyCamera.MV_OK)
+            if(nRet != MyCamera.MV_OK)
             {
                 return false;
             }
@@ -676,7 +674,7 @@ namespace MvCameraAcqTool
                 case MV_XML_InterfaceType.IFT_IInteger:
                     MVCC_INTVALUE_EX stlIntValue = new MVCC_INTVALUE_EX();
                     nRet = parameters.GetIntValue(item.NodeName, ref stlIntValue);
-                    if (nRet != (int)MyCamera.MV_OK)
+                    if (nRet != MyCamera.MV_OK)
                     {
                         break;
                     }
@@ -691,7 +689,7 @@ namespace MvCameraAcqTool
                 case MV_XML_InterfaceType.IFT_IBoolean:
                     bool bValue = false;
                     nRet = parameters.GetBoolValue(item.NodeName, ref bValue);
-                    if (nRet != (int)MyCamera.MV_OK)
+                    if (nRet != MyCamera.MV_OK)
                     {
                         break;
                     }
@@ -711,7 +709,7 @@ namespace MvCameraAcqTool
                 case MV_XML_InterfaceType.IFT_IFloat:
                     MVCC_FLOATVALUE stFValue = new MVCC_FLOATVALUE();
                     nRet = parameters.GetFloatValue(item.NodeName, ref stFValue);
-                    if (nRet != (int)MyCamera.MV_OK)
+                    if (nRet != MyCamera.MV_OK)
                     {
                         break;
                     }
@@ -726,7 +724,7 @@ namespace MvCameraAcqTool
                 case MV_XML_InterfaceType.IFT_IString:
                     MVCC_STRINGVALUE stStrValue = new MVCC_STRINGVALUE();
                     nRet = parameters.GetStringValue(item.NodeName, ref stStrValue);
-                    if (nRet != (int)MyCamera.MV_OK)
+                    if (nRet != MyCamera.MV_OK)
                     {
                         break;
                     }
@@ -741,7 +739,7 @@ namespace MvCameraAcqTool
                     MVCC_ENUMENTRY stEnumEntry = new MVCC_ENUMENTRY();
                     stEnumEntry.nValue = stEnumValue.nCurValue;
                     parameters.GetEnumEntrySymbolic(item.NodeName, ref stEnumEntry);
-                    if (nRet != (int)MyCamera.MV_OK)
+                    if (nRet != MyCamera.MV_OK)
                     {
                         break;
                     }
@@ -793,14 +791,14 @@ namespace MvCameraAcqTool
         /// </summary>
         public int Prepare()
         {
-            int nRet = (int)MyCamera.MV_OK;
-            StopGrabbInner(); 
+            int nRet = MyCamera.MV_OK;
+            StopGrabInner(); 
             if (camera != null)
             {
                 foreach (var item in CameraCustomProperties)
                 {
                     nRet = SetProperty(camera.Parameters, item);
-                    if(nRet != (int)MyCamera.MV_OK)
+                    if(nRet != MyCamera.MV_OK)
                     {
                         RunError = string.Format("Set {0} to {1} failed, {2:X}", item.NodeName, item.NodeValue, nRet);
                         return nRet;
@@ -813,7 +811,7 @@ namespace MvCameraAcqTool
                 foreach (var item in FrameGrabberCustomProperties)
                 {
                     nRet = SetProperty(FrameGrabber.Parameters, item);
-                    if (nRet != (int)MyCamera.MV_OK)
+                    if (nRet != MyCamera.MV_OK)
                     {
                         RunError = string.Format("Set {0} to {1} failed, {2:X}", item.NodeName, item.NodeValue, nRet);
                         return nRet;
@@ -829,7 +827,7 @@ namespace MvCameraAcqTool
 
         public int StopGrabbing()
         {
-            return StopGrabbInner();
+            return StopGrabInner();
         }
 
         /// <summary>
@@ -838,10 +836,10 @@ namespace MvCameraAcqTool
         /// </summary>
         private int SetProperty(IParameters parameters, NodeInfo item)
         {
-            int nRet = (int)MyCamera.MV_OK;
+            int nRet = MyCamera.MV_OK;
             if (parameters == null)
             {
-                return (int)MyCamera.MV_E_CALLORDER;
+                return MyCamera.MV_E_CALLORDER;
             }
             try
             {
@@ -877,7 +875,7 @@ namespace MvCameraAcqTool
             }
             catch (Exception)
             {
-                return (int)MyCamera.MV_E_PARAMETER;
+                return MyCamera.MV_E_PARAMETER;
             }
             return nRet;
         }
@@ -899,7 +897,7 @@ namespace MvCameraAcqTool
             stNode.enType = MV_XML_InterfaceType.IFT_IEnumeration;
             stNode.strName = _enumInfo.KeyName;
             int nRet = camera.VPCamera.MV_XML_GetNodeFeature_NET(ref stNode, pFeature);
-            if ((int)MyCamera.MV_OK == nRet)
+            if (MyCamera.MV_OK == nRet)
             {
                 MV_XML_FEATURE_Enumeration stEnumFeature = (MV_XML_FEATURE_Enumeration)Marshal.PtrToStructure(pFeature, typeof(MV_XML_FEATURE_Enumeration));
                 for (int i = 0; i < stEnumFeature.nSymbolicNum; i++)
@@ -934,33 +932,32 @@ namespace MvCameraAcqTool
                 MV_FRAME_OUT_INFO_EX stFrameInfo = stFrameOut.stFrameInfo;
 
                 MVCC_ENUMVALUE stEnumValue = new MVCC_ENUMVALUE();
-                int temp = 0;
-                temp = camera.VPCamera.MV_CC_GetEnumValue_NET("ImageCompressionMode", ref stEnumValue);
+                int nCompressionRet = camera.VPCamera.MV_CC_GetEnumValue_NET("ImageCompressionMode", ref stEnumValue);
                 // HB lossless compression
-                if (temp == (int)MyCamera.MV_OK && 2u == stEnumValue.nCurValue)
+                if (nCompressionRet == MyCamera.MV_OK && 2u == stEnumValue.nCurValue)
                 {
                     bConvert = true;
 
                     // The decode destination is first sized at 4 bytes per pixel: 1920 x 1080 x 4
                     // = 8,294,400 bytes. The array only grows and is reused for later frames, and
                     // nHBDecodeSize tracks its length.
-                    uint nHBDeNeedWidth = (uint)stFrameOut.stFrameInfo.nWidth * (uint)stFrameOut.stFrameInfo.nHeight * 4;
-                    if (nHBDecodeSize < nHBDeNeedWidth)
+                    uint nHBDecodeNeedSize = (uint)stFrameOut.stFrameInfo.nWidth * (uint)stFrameOut.stFrameInfo.nHeight * 4;
+                    if (nHBDecodeSize < nHBDecodeNeedSize)
                     {
-                        HBByteArray = new byte[nHBDeNeedWidth];
+                        HBByteArray = new byte[nHBDecodeNeedSize];
                         if (HBByteArray == null)
                         {
-                            nRet = (int)MyCamera.MV_E_RESOURCE;
+                            nRet = MyCamera.MV_E_RESOURCE;
                             goto Handle;
                         }
-                        nHBDecodeSize = nHBDeNeedWidth;
+                        nHBDecodeSize = nHBDecodeNeedSize;
                     }
                     hHBByteArray = GCHandle.Alloc(HBByteArray, GCHandleType.Pinned);
-                    IntPtr pDstPoniter = Marshal.UnsafeAddrOfPinnedArrayElement(HBByteArray, 0);
+                    IntPtr pDstPointer = Marshal.UnsafeAddrOfPinnedArrayElement(HBByteArray, 0);
 
                     stHBDecode.pSrcBuf = stFrameOut.pBufAddr;
                     stHBDecode.nSrcLen = stFrameOut.stFrameInfo.nFrameLen;
-                    stHBDecode.pDstBuf = pDstPoniter;
+                    stHBDecode.pDstBuf = pDstPointer;
                     stHBDecode.nDstBufSize = nHBDecodeSize;
                     nRet = camera.VPCamera.MV_CC_HB_Decode_NET(ref stHBDecode);
                     if (MyCamera.MV_OK != nRet)
@@ -968,7 +965,7 @@ namespace MvCameraAcqTool
                         // On MV_E_BUFOVER the needed size is left in nDstBufLen. The array is
                         // regrown to exactly that size and the decode is retried once. A second
                         // failure ends the frame with that error.
-                        if (unchecked((int)MyCamera.MV_E_BUFOVER) == nRet)
+                        if (MyCamera.MV_E_BUFOVER == nRet)
                         {
                             DebugInfo("MV_CC_HB_Decode_NET buffer overflow,try again");
                             nHBDecodeSize = stHBDecode.nDstBufLen;
@@ -976,13 +973,13 @@ namespace MvCameraAcqTool
                             HBByteArray = new byte[nHBDecodeSize];
                             if (HBByteArray == null)
                             {
-                                nRet = (int)MyCamera.MV_E_RESOURCE;
+                                nRet = MyCamera.MV_E_RESOURCE;
                                 goto Handle;
                             }
                             hHBByteArray = GCHandle.Alloc(HBByteArray, GCHandleType.Pinned);
-                            pDstPoniter = Marshal.UnsafeAddrOfPinnedArrayElement(HBByteArray, 0);
+                            pDstPointer = Marshal.UnsafeAddrOfPinnedArrayElement(HBByteArray, 0);
                             stHBDecode.nDstBufSize = stHBDecode.nDstBufLen;
-                            stHBDecode.pDstBuf = pDstPoniter;
+                            stHBDecode.pDstBuf = pDstPointer;
                             nRet = camera.VPCamera.MV_CC_HB_Decode_NET(ref stHBDecode);
                             if (MyCamera.MV_OK != nRet)
                             {
@@ -1054,7 +1051,7 @@ namespace MvCameraAcqTool
                         ConvertByteArray = new byte[nConvertDataSize];
                         if (ConvertByteArray == null)
                         {
-                            nRet = (int)MyCamera.MV_E_RESOURCE;
+                            nRet = MyCamera.MV_E_RESOURCE;
                             goto Handle;
                         }
                         nConvertByteSize = nConvertDataSize;
@@ -1063,43 +1060,43 @@ namespace MvCameraAcqTool
 
                     if (_needOutputColorImage)
                     {
-                        IntPtr pDstPoniter = Marshal.UnsafeAddrOfPinnedArrayElement(ConvertByteArray, 0);
+                        IntPtr pDstPointer = Marshal.UnsafeAddrOfPinnedArrayElement(ConvertByteArray, 0);
                         nRet = ConvertToBGR(
                             camera.VPCamera,
                             pTemp,
                             stFrameInfo.nExtendHeight,
                             stFrameInfo.nExtendWidth,
                             stFrameInfo.enPixelType,
-                            pDstPoniter);
+                            pDstPointer);
 
-                        if ((int)MyCamera.MV_OK != nRet)
+                        if (MyCamera.MV_OK != nRet)
                         {
                             goto Handle;
                         }
-                        pTemp = pDstPoniter;
+                        pTemp = pDstPointer;
                     }
                     else if (!_needOutputColorImage)
                     {
 
-                        IntPtr pDstPoniter = Marshal.UnsafeAddrOfPinnedArrayElement(ConvertByteArray, 0);
+                        IntPtr pDstPointer = Marshal.UnsafeAddrOfPinnedArrayElement(ConvertByteArray, 0);
 
                         nRet = ConvertToMono8(
                             camera.VPCamera,
                             pTemp,
-                            pDstPoniter,
+                            pDstPointer,
                             stFrameInfo.nExtendHeight,
                             stFrameInfo.nExtendWidth,
                             stFrameInfo.enPixelType);
-                        if ((int)MyCamera.MV_OK != nRet)
+                        if (MyCamera.MV_OK != nRet)
                         {
                             goto Handle;
                         }
-                        pTemp = pDstPoniter;
+                        pTemp = pDstPointer;
 
                     }
                     else
                     {
-                        nRet = (int)MyCamera.MV_E_SUPPORT;
+                        nRet = MyCamera.MV_E_SUPPORT;
                         DebugInfo("support format, outputColor:" + _needOutputColorImage + "PixelType:" + stFrameInfo.enPixelType);
                     }
 
@@ -1110,7 +1107,7 @@ namespace MvCameraAcqTool
                     // Rows are taken as exactly width x 3 bytes, so width 1280 gives a stride of
                     // 3840. This Bitmap constructor reads pTemp in place rather than copying it.
                     int stride = stFrameInfo.nWidth * 3;
-                    Bitmap img = new Bitmap((int)stFrameInfo.nWidth, (int)stFrameInfo.nHeight, stride, PixelFormat.Format24bppRgb, pTemp);
+                    Bitmap img = new Bitmap(stFrameInfo.nWidth, stFrameInfo.nHeight, stride, PixelFormat.Format24bppRgb, pTemp);
                     _InputImageRgb24 = new CogImage24PlanarColor(img);
                     // The colour image holds its own copy of the pixels, so the Bitmap is released.
                     img.Dispose();
@@ -1128,7 +1125,7 @@ namespace MvCameraAcqTool
                     // ConvertByteArray, which the next frame reuses. The image kept is therefore
                     // the Copy, not the wrapper built over pTemp.
                     CogImage8Root cogImage8Root = new CogImage8Root();
-                    cogImage8Root.Initialize((int)stFrameInfo.nWidth, (int)stFrameInfo.nHeight, pTemp, (int)stFrameInfo.nWidth, null);
+                    cogImage8Root.Initialize(stFrameInfo.nWidth, stFrameInfo.nHeight, pTemp, stFrameInfo.nWidth, null);
                     DebugInfo("cogImage8Root Initialize cost" + _sw.ElapsedMilliseconds.ToString());
                     CogImage8Grey cogImage8Grey = new CogImage8Grey();
                     cogImage8Grey.SetRoot(cogImage8Root);
@@ -1164,7 +1161,7 @@ namespace MvCameraAcqTool
         {
             if (IntPtr.Zero == pInData || IntPtr.Zero == pOutData)
             {
-                return (int)MyCamera.MV_E_PARAMETER;
+                return MyCamera.MV_E_PARAMETER;
             }
 
             int nRet = 0;
@@ -1175,7 +1172,7 @@ namespace MvCameraAcqTool
             stPixelConvertParam.pSrcData = pInData;
             if (IntPtr.Zero == stPixelConvertParam.pSrcData)
             {
-                return (int)MyCamera.MV_E_PARAMETER;
+                return MyCamera.MV_E_PARAMETER;
             }
 
             stPixelConvertParam.nWidth = nWidth;
@@ -1190,7 +1187,7 @@ namespace MvCameraAcqTool
             stPixelConvertParam.enDstPixelType = MvGvspPixelType.PixelType_Gvsp_Mono8;
             // The destination holds 1 byte per pixel, matching the grey size reserved in
             // GetOneFrame.
-            stPixelConvertParam.nDstBufferSize = (uint)(nWidth * nHeight);
+            stPixelConvertParam.nDstBufferSize = nWidth * nHeight;
             nRet = device.MV_CC_ConvertPixelTypeEx_NET(ref stPixelConvertParam);
             if (MyCamera.MV_OK != nRet)
             {
@@ -1204,7 +1201,7 @@ namespace MvCameraAcqTool
 
             if (IntPtr.Zero == pSrc || IntPtr.Zero == pDst)
             {
-                return (int)MyCamera.MV_E_PARAMETER;
+                return MyCamera.MV_E_PARAMETER;
             }
 
             int nRet = 0;
@@ -1216,7 +1213,7 @@ namespace MvCameraAcqTool
             stPixelConvertParam.pSrcData = pSrc;
             if (IntPtr.Zero == stPixelConvertParam.pSrcData)
             {
-                return (int)MyCamera.MV_E_PARAMETER;
+                return MyCamera.MV_E_PARAMETER;
             }
 
             stPixelConvertParam.nWidth = nWidth;
@@ -1239,7 +1236,7 @@ namespace MvCameraAcqTool
             {
                 return nRet;
             }
-            return (int)MyCamera.MV_OK;
+            return MyCamera.MV_OK;
         }
         private bool IsMonoPixelFormat(MvGvspPixelType enType)
         {
@@ -1325,34 +1322,34 @@ namespace MvCameraAcqTool
             MVCC_ENUMVALUE stEnumValue = new MVCC_ENUMVALUE();
             int nRet = 0;
             nRet = camera.VPCamera.MV_CC_GetIntValueEx_NET("Width", ref stlIntValue);
-            if ((int)MyCamera.MV_OK == nRet)
+            if (MyCamera.MV_OK == nRet)
             {
                 ImageWidth = stlIntValue.nCurValue;
             }
           
             nRet = camera.VPCamera.MV_CC_GetIntValueEx_NET("Height", ref stlIntValue);
-            if ((int)MyCamera.MV_OK == nRet)
+            if (MyCamera.MV_OK == nRet)
             {
                 ImageHeight = stlIntValue.nCurValue;
             }
             nRet = camera.VPCamera.MV_CC_GetIntValueEx_NET("OffsetX", ref stlIntValue);
-            if ((int)MyCamera.MV_OK == nRet)
+            if (MyCamera.MV_OK == nRet)
             {
                 OffsetX = stlIntValue.nCurValue;
             }
             nRet = camera.VPCamera.MV_CC_GetIntValueEx_NET("OffsetY", ref stlIntValue);
-            if ((int)MyCamera.MV_OK == nRet)
+            if (MyCamera.MV_OK == nRet)
             {
                 OffsetY = stlIntValue.nCurValue;
             }
 
             nRet = camera.VPCamera.MV_CC_GetEnumValue_NET("ExposureAuto", ref stEnumValue);
-            if ((int)MyCamera.MV_OK == nRet)
+            if (MyCamera.MV_OK == nRet)
             {
-                AutoExposure = stEnumValue.nCurValue == 2? true : false;
+                AutoExposure = stEnumValue.nCurValue == (uint)MV_CAM_EXPOSURE_AUTO_MODE.MV_EXPOSURE_AUTO_MODE_CONTINUOUS;
             }
             nRet = camera.VPCamera.MV_CC_GetFloatValue_NET("ExposureTime", ref stFValue);
-            if ((int)MyCamera.MV_OK == nRet)
+            if (MyCamera.MV_OK == nRet)
             {
                 ExposureTime = stFValue.fCurValue;
             }
@@ -1360,7 +1357,7 @@ namespace MvCameraAcqTool
             if (IsPreamGain())
             {
                 nRet = camera.VPCamera.MV_CC_GetEnumValue_NET("PreampGain", ref stEnumValue);
-                if ((int)MyCamera.MV_OK == nRet)
+                if (MyCamera.MV_OK == nRet)
                 {
                     PreampGain = stEnumValue.nCurValue;
                 }
@@ -1369,7 +1366,7 @@ namespace MvCameraAcqTool
             else 
             {
                 nRet = camera.VPCamera.MV_CC_GetFloatValue_NET("Gain", ref stFValue);
-                if ((int)MyCamera.MV_OK == nRet)
+                if (MyCamera.MV_OK == nRet)
                 {
                     AnalogGain = stFValue.fCurValue;
                 }
@@ -1387,7 +1384,7 @@ namespace MvCameraAcqTool
          
             if ((camera == null) || (camera.VPCamera == null))
             {
-                return (int)MyCamera.MV_E_CALLORDER;
+                return MyCamera.MV_E_CALLORDER;
             }
 
             int nRet = 0;
@@ -1396,12 +1393,12 @@ namespace MvCameraAcqTool
             //曝光时间
             int nAuto = AutoExposure ? (int)MV_CAM_EXPOSURE_AUTO_MODE.MV_EXPOSURE_AUTO_MODE_CONTINUOUS : (int)MV_CAM_EXPOSURE_AUTO_MODE.MV_EXPOSURE_AUTO_MODE_OFF;
             nRet = camera.VPCamera.MV_CC_GetEnumValue_NET("ExposureAuto", ref stEnumValue);
-            if ((int)MyCamera.MV_OK == nRet
+            if (MyCamera.MV_OK == nRet
                 && nAuto != stEnumValue.nCurValue)
             {
                 nRet = camera.VPCamera.MV_CC_SetEnumValue_NET("ExposureAuto", Convert.ToUInt32(nAuto));
 
-                if ((int)MyCamera.MV_OK != nRet)
+                if (MyCamera.MV_OK != nRet)
                 {
                     ErrorMessage = string.Format("Set ExposureAuto to {0}, result {1}", nAuto, nRet.ToString("X"));
                     return nRet;
@@ -1417,11 +1414,11 @@ namespace MvCameraAcqTool
                 if(pAccessMode == MV_XML_AccessMode.AM_RW)
                 {
                     nRet = camera.VPCamera.MV_CC_GetFloatValue_NET("ExposureTime", ref stFValue);
-                    if ((int)MyCamera.MV_OK == nRet
+                    if (MyCamera.MV_OK == nRet
                         && ExposureTime != stFValue.fCurValue)
                     {
                         nRet = camera.VPCamera.MV_CC_SetFloatValue_NET("ExposureTime", Convert.ToSingle(ExposureTime));
-                        if ((int)MyCamera.MV_OK != nRet)
+                        if (MyCamera.MV_OK != nRet)
                         {
                             ErrorMessage = string.Format("Set ExposureTime to {0}, result {1}", ExposureTime, nRet.ToString("X"));
                             return nRet;
@@ -1435,11 +1432,11 @@ namespace MvCameraAcqTool
             if (IsPreamGain())
             {
                 nRet = camera.VPCamera.MV_CC_GetEnumValue_NET("PreampGain", ref stEnumValue);
-                if ((int)MyCamera.MV_OK == nRet
+                if (MyCamera.MV_OK == nRet
                     && PreampGain != stEnumValue.nCurValue)
                 {
                     nRet = camera.VPCamera.MV_CC_SetEnumValue_NET("PreampGain", PreampGain);
-                    if ((int)MyCamera.MV_OK != nRet)
+                    if (MyCamera.MV_OK != nRet)
                     {
                         ErrorMessage = string.Format("Set PreampGain to {0}, result {1}", PreampGain, nRet.ToString("X"));
                         return nRet;
@@ -1451,11 +1448,11 @@ namespace MvCameraAcqTool
             {
                 //增益
                 nRet = camera.VPCamera.MV_CC_GetFloatValue_NET("Gain", ref stFValue);
-                if ((int)MyCamera.MV_OK == nRet
+                if (MyCamera.MV_OK == nRet
                     && AnalogGain != stFValue.fCurValue)
                 {
                     nRet = camera.VPCamera.MV_CC_SetFloatValue_NET("Gain", Convert.ToSingle(AnalogGain));
-                    if ((int)MyCamera.MV_OK != nRet)
+                    if (MyCamera.MV_OK != nRet)
                     {
                         ErrorMessage = string.Format("Set Gain to {0}, result {1}", AnalogGain, nRet.ToString("X"));
                         return nRet;
@@ -1470,13 +1467,13 @@ namespace MvCameraAcqTool
         /// IsGrabbing is cleared only when the stop succeeds, so a failed stop is tried again on
         /// the next call.
         /// </summary>
-        private int StopGrabbInner()
+        private int StopGrabInner()
         {
             if (camera == null)
             {
-                return (int)MyCamera.MV_E_CALLORDER;
+                return MyCamera.MV_E_CALLORDER;
             }
-            int nRet = (int)MyCamera.MV_OK;
+            int nRet = MyCamera.MV_OK;
             if (!IsGrabbing)
             {
                 return nRet;
@@ -1492,9 +1489,9 @@ namespace MvCameraAcqTool
         {
             if ((camera == null) || (camera.VPCamera == null))
             {
-                return (int)MyCamera.MV_E_CALLORDER;
+                return MyCamera.MV_E_CALLORDER;
             }
-            int nRet = (int)MyCamera.MV_OK;
+            int nRet = MyCamera.MV_OK;
            if(IsGrabbing)
             {
                 return nRet;
@@ -1512,20 +1509,20 @@ namespace MvCameraAcqTool
          
             if ((camera == null) || (camera.VPCamera == null))
             {
-                return (int)MyCamera.MV_E_CALLORDER;
+                return MyCamera.MV_E_CALLORDER;
             }
 
-            int nRet = (int)MyCamera.MV_OK;
+            int nRet = MyCamera.MV_OK;
             MVCC_INTVALUE_EX stlIntValue = new MVCC_INTVALUE_EX();
             try
             {
                 // 设置ROI Width
                 nRet = camera.VPCamera.MV_CC_GetIntValueEx_NET("Width", ref stlIntValue);
-                if ((int)MyCamera.MV_OK == nRet && stlIntValue.nCurValue != ImageWidth)
+                if (MyCamera.MV_OK == nRet && stlIntValue.nCurValue != ImageWidth)
                 {
                     // Grabbing is stopped only when a value actually differs, so unchanged
                     // settings cost no stop and start cycle.
-                    StopGrabbInner();
+                    StopGrabInner();
                     // When Width grows, OffsetX is written first so that the wider region can fit.
                     // Take a 2448-pixel-wide sensor with Width 1000 at OffsetX 1400, moving to
                     // Width 2000 at OffsetX 0. Writing Width first would need 1400 + 2000 = 3400
@@ -1536,7 +1533,7 @@ namespace MvCameraAcqTool
                         ErrorMessage = string.Format("Set OffsetX to {0}, result {1}", OffsetX, nRet.ToString("X"));
                     }
                     nRet = camera.VPCamera.MV_CC_SetIntValueEx_NET("Width", ImageWidth);
-                    if ((int)MyCamera.MV_OK != nRet)
+                    if (MyCamera.MV_OK != nRet)
                     {
                         ErrorMessage = string.Format("Set Width to {0}, result {1}", ImageWidth, nRet.ToString("X"));
                         return nRet;
@@ -1546,9 +1543,9 @@ namespace MvCameraAcqTool
                 }
                 // 设置ROI Height
                 nRet = camera.VPCamera.MV_CC_GetIntValueEx_NET("Height", ref stlIntValue);
-                if ((int)MyCamera.MV_OK == nRet && stlIntValue.nCurValue != ImageHeight)
+                if (MyCamera.MV_OK == nRet && stlIntValue.nCurValue != ImageHeight)
                 {
-                    StopGrabbInner();
+                    StopGrabInner();
                     // Same ordering as for Width: when Height grows, OffsetY is written before the
                     // taller Height so that offset plus height can fit.
                     if (stlIntValue.nCurValue < ImageHeight)
@@ -1557,7 +1554,7 @@ namespace MvCameraAcqTool
                         ErrorMessage = string.Format("Set OffsetY to {0}, result {1}", OffsetY, nRet.ToString("X"));
                     }
                     nRet = camera.VPCamera.MV_CC_SetIntValueEx_NET("Height", ImageHeight);
-                    if ((int)MyCamera.MV_OK != nRet)
+                    if (MyCamera.MV_OK != nRet)
                     {
                         ErrorMessage = string.Format("Set Height to {0}, result {1}", ImageHeight, nRet.ToString("X"));
                         return nRet;
@@ -1567,23 +1564,23 @@ namespace MvCameraAcqTool
                 // moves: the smaller Width or Height has already been written, which leaves room
                 // for the new offset.
                 nRet = camera.VPCamera.MV_CC_GetIntValueEx_NET("OffsetX", ref stlIntValue);
-                if ((int)MyCamera.MV_OK == nRet && stlIntValue.nCurValue != OffsetX)
+                if (MyCamera.MV_OK == nRet && stlIntValue.nCurValue != OffsetX)
                 {
-                    StopGrabbInner();
+                    StopGrabInner();
                     nRet = camera.VPCamera.MV_CC_SetIntValueEx_NET("OffsetX", OffsetX);
                     ErrorMessage = string.Format("Set OffsetX to {0}, result {1}", OffsetX, nRet.ToString("X"));
-                    if ((int)MyCamera.MV_OK != nRet)
+                    if (MyCamera.MV_OK != nRet)
                     {
                         return nRet;
                     }
                 }
                 nRet = camera.VPCamera.MV_CC_GetIntValueEx_NET("OffsetY", ref stlIntValue);
-                if ((int)MyCamera.MV_OK == nRet && stlIntValue.nCurValue != OffsetY)
+                if (MyCamera.MV_OK == nRet && stlIntValue.nCurValue != OffsetY)
                 {
-                    StopGrabbInner();
+                    StopGrabInner();
                     nRet = camera.VPCamera.MV_CC_SetIntValueEx_NET("OffsetY", OffsetY);
                     ErrorMessage = string.Format("Set OffsetY to {0}, result {1}", OffsetY, nRet.ToString("X"));
-                    if ((int)MyCamera.MV_OK != nRet)
+                    if (MyCamera.MV_OK != nRet)
                     {
                         return nRet;
                     }
@@ -1597,7 +1594,7 @@ namespace MvCameraAcqTool
                     if (IsCustomPropertiesChanged())
                     {
                         nRet = Prepare();
-                        if ((int)MyCamera.MV_OK != nRet)
+                        if (MyCamera.MV_OK != nRet)
                         {
                             // RunError holds the message Prepare left for the item that failed.
                             ErrorMessage = RunError;
@@ -1611,7 +1608,7 @@ namespace MvCameraAcqTool
             {
                 // A failure while writing, such as stored text that does not parse, fails the run.
                 ErrorMessage = ex.Message;
-                return (int)MyCamera.MV_E_UNKNOW;
+                return MyCamera.MV_E_UNKNOW;
             }
             finally
             {
@@ -1620,7 +1617,7 @@ namespace MvCameraAcqTool
                 // restart.
                 StartGrabInner();
             }
-            return (int)MyCamera.MV_OK;
+            return MyCamera.MV_OK;
         }
 
         #endregion Properties
