@@ -133,7 +133,7 @@ namespace MvCameraAcqTool
             base.SubjectValuesChanged(sender, e);
             // The settings tab is refreshed only when this state bit is set in the change flags;
             // other changes leave the copy-twice box as it is.
-            if ((e.StateFlags & 32L) != 0)
+            if ((e.StateFlags & MvCameraAcqTool.SfCopyTwice) != 0)
             {
                 SetupSettingsTab();
             }
@@ -311,7 +311,6 @@ namespace MvCameraAcqTool
                 string sn = Subject.CameraSn;
                 for (int i = 0; i < cbDeviceList.Items.Count; i++)
                 {
-                    string sss = cbDeviceList.Items[i].ToString();
                     if (cbDeviceList.Items[i].ToString().Contains(sn))
                     {
                         cbDeviceList.SelectedIndex = i;
@@ -499,7 +498,7 @@ namespace MvCameraAcqTool
                     // what stops the recursion.
                     if (cbTriggerSource.Items != null && cbTriggerSource.Items.Count > 0 && cbTriggerSource.SelectedIndex != enumValue.nCurValue)
                     {
-                        cbTriggerSource.SelectedIndex = System.Convert.ToInt32(enumValue.nCurValue);
+                        cbTriggerSource.SelectedIndex = enumValue.nCurValue;
                     }
                     // The software trigger button is enabled only when the selected source text is
                     // exactly "Software".
@@ -514,7 +513,7 @@ namespace MvCameraAcqTool
                     enumValue = Subject.TriggerActivation;
                     if (cbTriggerActivation.Items != null && cbTriggerActivation.Items.Count > 0 && cbTriggerActivation.SelectedIndex != enumValue.nCurValue)
                     {
-                        cbTriggerActivation.SelectedIndex = System.Convert.ToInt32(enumValue.nCurValue);
+                        cbTriggerActivation.SelectedIndex = enumValue.nCurValue;
                     }
                 }
                 else

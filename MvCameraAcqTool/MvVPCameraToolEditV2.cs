@@ -156,7 +156,7 @@ namespace MvCameraAcqTool
 
             // Only changes that carry this state bit rebuild the settings tab. Other changes leave
             // the checkbox as it is.
-            if ((e.StateFlags & 32L) != 0)
+            if ((e.StateFlags & MvCameraAcqTool.SfCopyTwice) != 0)
             {
                 this.SetupSettingsTab();
             }
@@ -168,17 +168,17 @@ namespace MvCameraAcqTool
         protected override void SubjectInUseChanged() 		// called when the tool is run or state (value set).  Use this to enable/disable the edit control
         {
             base.SubjectInUseChanged();
-            bool ne = false;
+            bool bEnabled = false;
 
             if ((null != Subject) && !SubjectInUse)
             {
-                ne = true;
+                bEnabled = true;
             }
             if (Subject != null && Subject.bIsOpened)
             {
                 this.EnableControl(true);
             }
-            this.chkCopyTwice.Enabled = ne;
+            this.chkCopyTwice.Enabled = bEnabled;
 
         }
         #endregion
@@ -366,7 +366,6 @@ namespace MvCameraAcqTool
                 var SnStr = Subject.CameraSn;
                 for (int i = 0; i < cbDeviceList.Items.Count; i++)
                 {
-                    string str = cbDeviceList.Items[i].ToString();
                     if (cbDeviceList.Items[i].ToString().Contains(SnStr))
                     {
                         cbDeviceList.SelectedIndex = i;
@@ -467,7 +466,7 @@ namespace MvCameraAcqTool
             radioButtonExposureAuto.Checked = Subject.AutoExposure;
             radioButtonExposureManul.Checked = !Subject.AutoExposure;
             tbExposure.Text = Subject.ExposureTime.ToString();
-            tbExposure.Enabled = radioButtonExposureManul.Checked ? true : false; ;
+            tbExposure.Enabled = radioButtonExposureManul.Checked;
             // The same IsPreamGain test picks the property that textBoxGain_KeyDown writes, so the
             // box always shows and edits one gain.
             if (Subject.IsPreamGain())
@@ -747,7 +746,7 @@ namespace MvCameraAcqTool
                 {
                     if (cbTriggerSelector.SelectedIndex != enumInfo.nCurValue)
                     {
-                        cbTriggerSelector.SelectedIndex = System.Convert.ToInt32(enumInfo.nCurValue);
+                        cbTriggerSelector.SelectedIndex = enumInfo.nCurValue;
                     }
                 }
 
@@ -767,7 +766,7 @@ namespace MvCameraAcqTool
                     {
                         if (cbTriggerSource.SelectedIndex != enumInfo.nCurValue)
                         {
-                            cbTriggerSource.SelectedIndex = System.Convert.ToInt32(enumInfo.nCurValue);
+                            cbTriggerSource.SelectedIndex = enumInfo.nCurValue;
                         }
                     }
 
@@ -788,7 +787,7 @@ namespace MvCameraAcqTool
                     {
                         if (cbTriggerActivation.SelectedIndex != enumInfo.nCurValue)
                         {
-                            cbTriggerActivation.SelectedIndex = System.Convert.ToInt32(enumInfo.nCurValue);
+                            cbTriggerActivation.SelectedIndex = enumInfo.nCurValue;
                         }
                     }
                 }
@@ -1019,8 +1018,8 @@ namespace MvCameraAcqTool
         private async void checkBoxLivePreview_CheckedChanged(object sender, EventArgs e)
         {
             if (this.Subject == null) return;
-            bool flag = this.checkBoxLivePreview.Checked;
-            if (flag)
+            bool bLivePreview = this.checkBoxLivePreview.Checked;
+            if (bLivePreview)
             {
                 bIsContinue = true;
                 task = Task.Factory.StartNew(Acquisition);
@@ -1042,10 +1041,10 @@ namespace MvCameraAcqTool
             }
             // live preview mode or trigger mode, ROI setting is not allowed; nor while grabbing
             bool bIsGrabbing = Subject != null && Subject.IsGrabbing;
-            this.tbHeight.Enabled = !flag && !bIsGrabbing;
-            this.tbWidth.Enabled = !flag && !bIsGrabbing;
-            this.tbOffsetX.Enabled = !flag && !bIsGrabbing;
-            this.tbOffsetY.Enabled = !flag && !bIsGrabbing;
+            this.tbHeight.Enabled = !bLivePreview && !bIsGrabbing;
+            this.tbWidth.Enabled = !bLivePreview && !bIsGrabbing;
+            this.tbOffsetX.Enabled = !bLivePreview && !bIsGrabbing;
+            this.tbOffsetY.Enabled = !bLivePreview && !bIsGrabbing;
         }
 
         /// <summary>
