@@ -46,11 +46,11 @@ namespace MvCameraAcqTool
                 _nodeInfos = new List<NodeInfo>();
                 foreach (var nodeInfo in value)
                 {
-                    MyCamera.MV_XML_InterfaceType interfaceName = MyCamera.MV_XML_InterfaceType.IFT_IValue;
+                    MyCamera.MV_XML_InterfaceType interfaceType = MyCamera.MV_XML_InterfaceType.IFT_IValue;
                     Control control = null;
                     ListViewItem listViewItem = null;
 
-                    CreateNode(nodeInfo.NodeName, out interfaceName, out control, out listViewItem);
+                    CreateNode(nodeInfo.NodeName, out interfaceType, out control, out listViewItem);
                     // A node whose value can't be read, or whose type has no editor, gets no row.
                     if (control != null)
                     {
@@ -127,14 +127,14 @@ namespace MvCameraAcqTool
             listViewItem = new ListViewItem(nodeName);
             nodeType = MyCamera.MV_XML_InterfaceType.IFT_IValue;
 
-            MyCamera.MV_XML_InterfaceType type1 = MyCamera.MV_XML_InterfaceType.IFT_IValue;
+            MyCamera.MV_XML_InterfaceType interfaceType = MyCamera.MV_XML_InterfaceType.IFT_IValue;
 
-            ret = Params.GetNodeInterfaceType(nodeName, ref type1);
+            ret = Params.GetNodeInterfaceType(nodeName, ref interfaceType);
             if (ret == MyCamera.MV_OK)
             {
-                nodeType = type1;
-                listViewItem.SubItems.Add(type1.ToString());
-                switch (type1)
+                nodeType = interfaceType;
+                listViewItem.SubItems.Add(interfaceType.ToString());
+                switch (interfaceType)
                 {
                     case MyCamera.MV_XML_InterfaceType.IFT_IInteger:
                         TextBox intTb = new TextBox();
@@ -184,15 +184,15 @@ namespace MvCameraAcqTool
                         }
                         break;
                     case MyCamera.MV_XML_InterfaceType.IFT_IString:
-                        TextBox stridTb = new TextBox();
+                        TextBox stringTb = new TextBox();
                         MyCamera.MVCC_STRINGVALUE stVal = new MyCamera.MVCC_STRINGVALUE();
                         ret = Params.GetStringValue(nodeName, ref stVal);
                         if (ret == MyCamera.MV_OK)
                         {
-                            stridTb.TextChanged -= ListViewItem_ValueChanged;
-                            stridTb.Text = stVal.chCurValue;
-                            stridTb.TextChanged += ListViewItem_ValueChanged;
-                            control = stridTb;
+                            stringTb.TextChanged -= ListViewItem_ValueChanged;
+                            stringTb.Text = stVal.chCurValue;
+                            stringTb.TextChanged += ListViewItem_ValueChanged;
+                            control = stringTb;
                         }
                         break;
                     case MyCamera.MV_XML_InterfaceType.IFT_IEnumeration:
@@ -343,7 +343,6 @@ namespace MvCameraAcqTool
             if (e.ColumnIndex == 1)
             {
                 e.DrawBackground();
-                string name = listView.Items[e.ItemIndex].SubItems[0].Text;
                 if (e.ItemIndex < listView.Controls.Count)
                 {
                     var control = listView.Controls[e.ItemIndex];

@@ -59,10 +59,10 @@ namespace MvCameraAcqTool
             {
                 MyCamera.MV_XML_NODE_FEATURE stChildNodeFeature = stNodeList.stNodes[i];
 
-                MyCamera.MV_XML_InterfaceType type1 = MyCamera.MV_XML_InterfaceType.IFT_IValue;
-                DeviceParameters.GetNodeInterfaceType(stChildNodeFeature.strName, ref type1);
+                MyCamera.MV_XML_InterfaceType interfaceType = MyCamera.MV_XML_InterfaceType.IFT_IValue;
+                DeviceParameters.GetNodeInterfaceType(stChildNodeFeature.strName, ref interfaceType);
 
-                if (type1 == MyCamera.MV_XML_InterfaceType.IFT_ICategory)
+                if (interfaceType == MyCamera.MV_XML_InterfaceType.IFT_ICategory)
                 {
                     node.Nodes.Add(CreateChildrenNodes(stChildNodeFeature));
                 }
