@@ -843,14 +843,14 @@ namespace MvCameraAcqTool
             int nRet = m_MyCamera.MV_XML_GetNodeFeature_NET(ref pXmlFeature, ptrXmlFeature);
             if (nRet == MyCamera.MV_OK)
             {
-                MyCamera.MV_XML_FEATURE_Enumeration stIFloatFeature =
+                MyCamera.MV_XML_FEATURE_Enumeration stEnumFeature =
                     (MyCamera.MV_XML_FEATURE_Enumeration)Marshal.PtrToStructure(ptrXmlFeature, typeof(MyCamera.MV_XML_FEATURE_Enumeration));
-                for (int i = 0; i < stIFloatFeature.nSymbolicNum; ++i)
+                for (int i = 0; i < stEnumFeature.nSymbolicNum; ++i)
                 {
-                    info.SupportValueList.Add(stIFloatFeature.strSymbolic[i].str);
+                    info.SupportValueList.Add(stEnumFeature.strSymbolic[i].str);
                     // nCurValue is the index of the current symbol within SupportValueList. If no
                     // symbol matches, it stays 0.
-                    if (stIFloatFeature.strSymbolic[i].str == stIFloatFeature.strCurrentSymbolic)
+                    if (stEnumFeature.strSymbolic[i].str == stEnumFeature.strCurrentSymbolic)
                         info.nCurValue = i;
                 }
             }
@@ -1092,8 +1092,8 @@ namespace MvCameraAcqTool
                     _InputImageGrey8 = null;
                     GC.Collect();
 
-                    // The input-image change is raised together with bit 1 of the state flags.
-                    OnChanged(SfInputImage | 1L);
+                    // The input-image change is raised together with SfCreateCurrentRecord.
+                    OnChanged(SfInputImage | SfCreateCurrentRecord);
                 }
             }
             else if(IsMonoPixelFormat(stFrameInfo.enPixelType))
@@ -1152,7 +1152,7 @@ namespace MvCameraAcqTool
                 }
                 DebugInfo("cogImage8Root Copy cost" + stopWatch.ElapsedMilliseconds.ToString());
                 _InputImageRgb24 = null;
-                OnChanged(SfInputImage | 1L);
+                OnChanged(SfInputImage | SfCreateCurrentRecord);
                 DebugInfo("OnChanged cost" + stopWatch.ElapsedMilliseconds.ToString());
             }
             else
