@@ -421,7 +421,7 @@ namespace MvCameraAcqTool.Tests
         }
 
         [Fact]
-        public void Issue8_OutputFormatComboSetsTheFormatAndTheImageKind()
+        public void A7_OutputFormatComboSetsTheFormatAndTheImageKind()
         {
             Ui.Run(h =>
             {
