@@ -179,13 +179,13 @@ namespace MvCameraAcqTool
             }
             chkCopyTwice.Checked = bChecked;
 
-            bool enabled2 = false;
+            bool bEnabled = false;
             if (Subject != null)
             {
-                enabled2 = true;
+                bEnabled = true;
 
             }
-            chkCopyTwice.Enabled = enabled2;
+            chkCopyTwice.Enabled = bEnabled;
 
 
         }
